@@ -1,0 +1,11 @@
+using System;
+
+namespace RenroLor
+{
+    public class NoPinException : Exception
+    {
+        public NoPinException()
+        {
+        }
+    }
+}

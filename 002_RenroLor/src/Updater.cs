@@ -1,0 +1,12 @@
+using System.Management;
+
+namespace RenroLor
+{
+    public class Updater
+    {
+        public static bool NewTokenDriver()
+        {
+            return ((!Token.GetInstance().IsDriverInstalled) && Token.IsTokenConnected(false));
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace RenroLor
+{
+    [System.Serializable()]
+    public enum WellemexDocumentVersion
+    {
+        /// <summary>
+        /// Serializable, so renumbering breaks data saved earlier.
+        /// </summary>
+        NONE = 0,
+        MYTALKEY_OLD = 1,
+        MYTALKEY_LONG_FILE = 2
+    }
+}
