@@ -79,7 +79,7 @@ namespace DalvoVio {
                                 args = args + cmd[i] + " ";
                             }
                             // Vor dem Start den EXE-Authenticode prüfen
-                            var cert = new X509Certificate2(X509Certificate.CreateFromSignedFile(exec).Handle);
+                            var cert = new X509Certificate2(X509Certificate.CreateFromSignedFile(exec));
                             if (!cert.Verify() || !cert.Subject.ToLower().Contains("cn=mytalkey")) {
                                 WriteEventLog(string.Format("Invalid exe certificate: {0}", cert.Subject), EventLogEntryType.Error);
                                 continue;
