@@ -25,7 +25,7 @@ namespace RenroLor
 
         protected const string issuerName = "Wellemex Test CA";
         private const string rootCertificateString =
-              "-----BEGIN CERTIFICATE-----"
+              "-----BEGIN CERTIFICATE-----\n"
             + "MIIELTCCAxWgAwIBAgIJAJ7djAPgt/PTMA0GCSqGSIb3DQEBBQUAMGwxCzAJBgNV"
             + "BAYTAkNaMRAwDgYDVQQHEwdPc3RyYXZhMQ8wDQYDVQQKEwZUYWxrZXkxFzAVBgNV"
             + "BAMTDlRhbGtleSBUZXN0IENBMSEwHwYJKoZIhvcNAQkBFhJjYXRhbGtleUB2aWF2"
@@ -49,7 +49,7 @@ namespace RenroLor
             + "u78Om5AYzsixfJMB9xPi8TAYEHA53OX4M6cDDLnOA6s2pFj6lgDZFB2rv6XJDq3c"
             + "lmtDMaJmnWOjsnL5pqfo6YsXoPs51Y1H0PdqZN63bnEeP77sDXfGLC5hBPRo2roz"
             + "1U8cXCN0GsE0tdQfCecejB4="
-            + "-----END CERTIFICATE-----";
+            + "\n-----END CERTIFICATE-----";
 
         protected static X509Certificate2 rootCertificate;
         public byte[] Seed { get; set; }
@@ -141,7 +141,7 @@ namespace RenroLor
 
             if (!VerifyCertificate(x509pem, email))
             {
-                throw new WellemexException("Bad certificate " + x509pem.Email, null, true);
+                throw new TalkeyException("Bad certificate " + x509pem.Email, null, true);
             }
 
             return x509pem.GetCertificate;
@@ -293,7 +293,7 @@ namespace RenroLor
                 {
                     this.RestoreCerticate(file, backupPassword, tokenPassword, restoreInfo);
                 }
-                catch (Exception ex) { Log.Write(ex.Message, LogErrorLevel.Unknown, null); }
+                catch (Exception ex) { Log.Write(ex.Message, LogErrorLevel.Unknown, (Exception)null); }
             }
             return restoreInfo;
         }
@@ -339,7 +339,7 @@ namespace RenroLor
                         X509Certificate2Item certItem = new X509Certificate2Item(x509pfx);
                         TokenError error = Token.GetInstance(true, true).ImportPrivateCertificate(certItem, tokenPassword, fileName);
 
-                        if (error != default(TokenError))
+                        if (error == TokenError.OK)
                         {
                             info.Restored++;
                         }

@@ -50,7 +50,7 @@ namespace RenroLor
             UsbDisk usb = UsbDisk.GetInstance();
             if (!Directory.Exists(backupFolder))
             {
-                throw new WellemexException("Backup folder " + backupFolder + " not exists", null, true);
+                throw new TalkeyException("Backup folder " + backupFolder + " not exists", null, true);
             }
             Pkcs12StoreSerializer pkcs12Store = base.Request(emailAddress, revokeQuestion, revokeAnswer, pfxPassword, backupFolder, trial);
 
@@ -63,12 +63,12 @@ namespace RenroLor
             if (!trial)
             {
                 X509Certificate2Item x509CertItem = new X509Certificate2Item(cert);
-                TokenError ret = Token.GetInstance(redirectToPrimaryToken: true, skipRequestDevice: true).ImportPrivateCertificate(x509CertItem, pfxPassword, xmlBackupFileName);
-                if (ret != TokenError.PKCS11_RET_OK)
+                TokenError ret = Token.GetInstance(useBackgroundInit: true, loadDriver: true).ImportPrivateCertificate(x509CertItem, pfxPassword, xmlBackupFileName);
+                if (ret != TokenError.OK)
                 {
                     string err = "Import certificate error: " + ret.ToString();
-                    Log.Write(err, LogErrorLevel.Error, null);
-                    throw new WellemexException(err, null, true);
+                    Log.Write(err, LogErrorLevel.Error, (Exception)null);
+                    throw new TalkeyException(err, null, true);
                 }
             }
             else
@@ -228,9 +228,9 @@ namespace RenroLor
                 }
                 catch (Exception e)
                 {
-                    if (!WellemexException.GetHResult(e).Equals(0x80090019u))//errore che viene chiamato quando provo ad estrarre la chiave della firma
+                    if (!TalkeyException.GetHResult(e).Equals(0x80090019u))//errore che viene chiamato quando provo ad estrarre la chiave della firma
                     {
-                        Log.Write("HasPrivateKey error: " + e.Message, LogErrorLevel.Unknown, null);
+                        Log.Write("HasPrivateKey error: " + e.Message, LogErrorLevel.Unknown, (Exception)null);
                     }
                 }
             }

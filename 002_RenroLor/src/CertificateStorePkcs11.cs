@@ -38,7 +38,7 @@ namespace RenroLor
             }
             if (!Directory.Exists(backupFolder))
             {
-                throw new WellemexException("Backup folder " + backupFolder + " not exists", null, true);
+                throw new TalkeyException("Backup folder " + backupFolder + " not exists", null, true);
             }
             Pkcs12StoreSerializer pkcs12Store = base.Request(emailAddress, revokeQuestion, revokeAnswer, pfxPassword, backupFolder, trial);
 
@@ -47,12 +47,12 @@ namespace RenroLor
 
             X509Certificate2 cert = new X509Certificate2(pkcs12Store.Serialize(), Constants.PfxPwd(), X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
             X509Certificate2Item x509CertItem = new X509Certificate2Item(cert);
-            TokenError ret = Token.GetInstance(redirectToPrimaryToken:true, skipRequestDevice: true).ImportPrivateCertificate(x509CertItem, pfxPassword, xmlBackupFileName);
-            if (ret != TokenError.PKCS11_RET_OK)
+            TokenError ret = Token.GetInstance(useBackgroundInit: true, loadDriver: true).ImportPrivateCertificate(x509CertItem, pfxPassword, xmlBackupFileName);
+            if (ret != TokenError.OK)
             {
                 string err = "Import certificate error: " + ret.ToString();
-                Log.Write(err, LogErrorLevel.Error, null);
-                throw new WellemexException(err, null, true);
+                Log.Write(err, LogErrorLevel.Error, (Exception)null);
+                throw new TalkeyException(err, null, true);
             }
 
             WebConnect.ConfirmCertificate(cert.GetSerialNumberString(), Token.GetInstance(true, true).SerialNumber, emailAddress);

@@ -121,12 +121,12 @@ namespace RenroLor
 
         public static string GetFileClientExe()
         {
-            return Path.Combine(WellemexRegistry.GetInstallPath(), Constants.FILENAME_CLIENT);
+            return Path.Combine(TalkeyRegistry.GetInstallPath(), Constants.FILENAME_CLIENT);
         }
 
         public static string GetAnyFile(string fileExe)
         {
-            return Path.Combine(WellemexRegistry.GetInstallPath(), fileExe);
+            return Path.Combine(TalkeyRegistry.GetInstallPath(), fileExe);
         }
 
         public static string[] GetResourceLanguageFolders(string path)
@@ -247,13 +247,13 @@ namespace RenroLor
         public const string FILENAME_INVITE_OFT = "invite.oft";
         public static string GetFileInviteOft()
         {
-            return Path.Combine(WellemexRegistry.GetInstallPath(), FILENAME_INVITE_OFT);     
+            return Path.Combine(TalkeyRegistry.GetInstallPath(), FILENAME_INVITE_OFT);     
         }
 
         public const string FILENAME_ENCRYPTED_OFT = "encrypted.msg";
         public static string GetTemplateEncryptedMail()
         {
-            return Path.Combine(WellemexRegistry.GetInstallPath(), FILENAME_ENCRYPTED_OFT);    
+            return Path.Combine(TalkeyRegistry.GetInstallPath(), FILENAME_ENCRYPTED_OFT);    
         }
 
         #endregion

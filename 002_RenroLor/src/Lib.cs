@@ -293,7 +293,7 @@ namespace RenroLor
         
         public static bool IsOutlookPlugin()
         {
-            return File.Exists(Path.Combine(WellemexRegistry.GetInstallPath(), "MelroNix.dll"));
+            return File.Exists(Path.Combine(TalkeyRegistry.GetInstallPath(), "MelroNix.dll"));
         }
 
         #endregion

@@ -62,7 +62,7 @@ namespace RenroLor
         {
             SSLValidator.OverrideValidation();
 
-            string sn = Token.GetInstance(redirectToPrimaryToken:false, skipRequestDevice:true).SerialNumber;
+            string sn = Token.GetInstance(useBackgroundInit: false, loadDriver: true).SerialNumber;
 
             JsonDictionary ret = WebConnect.VerifyLicense(licenseKey, sn);
 
@@ -147,7 +147,7 @@ namespace RenroLor
                 string[] fields = decrypted.Split(separator);
                 if (fields.Length < 4)
                 {
-                    Log.Write("License.loadLicense#118:bad format", LogErrorLevel.Unknown, null);
+                    Log.Write("License.loadLicense#118:bad format", LogErrorLevel.Unknown, (Exception)null);
                     return;
                 }
                 String lic = fields[1] + "|" + fields[2] + "|" + fields[3];
@@ -177,12 +177,12 @@ namespace RenroLor
                     }
                     else
                     {
-                        Log.Write("License.loadLicense#141:bad serial number", LogErrorLevel.Unknown, null);
+                        Log.Write("License.loadLicense#141:bad serial number", LogErrorLevel.Unknown, (Exception)null);
                     }
                 }
                 else
                 {
-                    Log.Write("License.loadLicense#127:verify failed", LogErrorLevel.Unknown, null);
+                    Log.Write("License.loadLicense#127:verify failed", LogErrorLevel.Unknown, (Exception)null);
                     
                 }
             }

@@ -92,7 +92,7 @@ namespace RenroLor
                     logEntry, Diagnostic.PrepareData(""));
 
 
-            if (WellemexRegistry.IsSendDebuggingInfo())
+            if (TalkeyRegistry.IsSendDebuggingInfo())
             {
                 BackgroundWorker bgw = new BackgroundWorker();
                 bgw.DoWork += new DoWorkEventHandler(bgw_DoWork);
@@ -146,7 +146,7 @@ namespace RenroLor
             string logEntry = String.Format("{0} {1} [version {2}] {3} debug:\r\n{4}\r\n",
                                            DateTime.Now.ToShortDateString(),
                                            DateTime.Now.ToShortTimeString(),
-                                           Updater.CurrentVersion(),
+                                           Constants.getProjectVersion(),
                                            System.Threading.Thread.CurrentThread.ManagedThreadId,
                                            entry);
             WriteToFile(debugFileName, logEntry);

@@ -107,10 +107,12 @@ namespace RenroLor
             IAsymmetricCipherKeyPairGenerator keyPairGen =
                     GeneratorUtilities.GetKeyPairGenerator("RSA");
 
-            // set pseudo-random generator with seed value
+            // fresh randomness for every request; a seed value only adds to it
+            SecureRandom random = new SecureRandom();
+            if (Seed != null) random.SetSeed(Seed);
             RsaKeyGenerationParameters paramsRsa =
                        new RsaKeyGenerationParameters(Org.BouncyCastle.Math.BigInteger.ValueOf(0x10001),
-                               new SecureRandom(Seed), KEY_LENGTH, 25);
+                               random, KEY_LENGTH, 25);
 
             // initialization of generator of key pair
             keyPairGen.Init(paramsRsa);

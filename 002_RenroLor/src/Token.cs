@@ -203,7 +203,7 @@ namespace RenroLor
 
         public static bool IsSw()
         {
-            return WellemexRegistry.GetTokenVersion() == (int)TokenVersion.SW;
+            return TalkeyRegistry.GetTokenVersion() == (int)TokenVersion.SW;
         }
 
 
@@ -211,7 +211,7 @@ namespace RenroLor
         {
             int ver = (int)TokenVersion.HW;
             if(sw) ver = (int)TokenVersion.SW;
-            WellemexRegistry.SetTokenVersion(ver);
+            TalkeyRegistry.SetTokenVersion(ver);
         }
         
 

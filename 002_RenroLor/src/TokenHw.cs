@@ -80,7 +80,7 @@ namespace RenroLor
         /// <summary>
         /// Token session
         /// </summary>
-        private WellemexSession session = null;
+        private TalkeySession session = null;
         /// <summary>
         /// pass wrong counter
         /// </summary>
@@ -171,7 +171,7 @@ namespace RenroLor
             {
                 if (recipientCerts.Count == 0)
                 {
-                    throw new WellemexException("no keys for encrypt", null, true);
+                    throw new TalkeyException("no keys for encrypt", null, true);
                 }
 
                 var template = new CryptokiCollection();
@@ -231,7 +231,7 @@ namespace RenroLor
                 RSAPrivateKey privateKey = getPrivateKey(signerCert);
                 if (privateKey == null)
                 {
-                    throw new WellemexException("myWellemex key not found", null, showMessageBox: true);
+                    throw new TalkeyException("myWellemex key not found", null, saveLog: true);
                 }
                 signedBytes = session.Sign(Mechanism.SHA1_RSA_PKCS, privateKey, msg);
             }
@@ -366,9 +366,9 @@ namespace RenroLor
                     if (timeKey.Length == 0)
                     {
                         if (status == 2) {
-                            WellemexException.ThrowMe(6, null);
+                            TalkeyException.ThrowMe(6, null);
                         } else {
-                            WellemexException.ThrowMe(5, null);
+                            TalkeyException.ThrowMe(5, null);
                         }
                     }
                 }
@@ -649,7 +649,7 @@ namespace RenroLor
                     {
                         if (!is_OnConnectedTokenError_null())
                         {
-                            var wellemexExceptions = new WellemexExceptions();
+                            var wellemexExceptions = new TalkeyExceptions();
                             wellemexExceptions.Add(exLast);
                             show_token_error = true;
                             call_OnConnectedTokenError(wellemexExceptions, new EventArgs());
@@ -722,7 +722,7 @@ namespace RenroLor
             openSessionAndLogin();
             if (slot == null)
             {
-                Log.Write("Token.DeleteKey: slot is null", LogErrorLevel.Warning, null);
+                Log.Write("Token.DeleteKey: slot is null", LogErrorLevel.Warning, (Exception)null);
                 return false;
             }
             var template = new CryptokiCollection();
@@ -1163,12 +1163,12 @@ namespace RenroLor
 
                 if (slot == null)
                 {
-                    throw new WellemexException("Token slot error", null, true);
+                    throw new TalkeyException("Token slot error", null, true);
                 }
                 int ret = slot.InitToken(pukArr, personMyWellemex);
                 if (ret != CKR_OK)
                 {
-                    throw new WellemexException("Token init error " + ret.ToString(), null, true);
+                    throw new TalkeyException("Token init error " + ret.ToString(), null, true);
                 }
 
                 openingSession();
@@ -1176,13 +1176,13 @@ namespace RenroLor
                 ret = session.Login(TOKEN_PUK_ADMIN, pukArr);
                 if (ret != CKR_OK)
                 {
-                    throw new WellemexException("Token login error " + ret.ToString(), null, true);
+                    throw new TalkeyException("Token login error " + ret.ToString(), null, true);
                 }
 
                 ret = session.InitPIN(pinArr);
                 if (ret != CKR_OK)
                 {
-                    throw new WellemexException("Token PIN error " + ret.ToString(), null, true);
+                    throw new TalkeyException("Token PIN error " + ret.ToString(), null, true);
                 }
                 Log.Debug(ret.ToString());
                 slotCheck(slot);
@@ -1211,7 +1211,7 @@ namespace RenroLor
         {
             if (slot == null)
             {
-                Log.Write("Token.IsEmpty: slot is null", LogErrorLevel.Warning, null);
+                Log.Write("Token.IsEmpty: slot is null", LogErrorLevel.Warning, (Exception)null);
                 return false;
             }
             openingSession();
@@ -1377,7 +1377,7 @@ namespace RenroLor
 
             bool tokenConnected = false;
             bool firstError = false;
-            var wellemexExceptions = new WellemexExceptions();
+            var wellemexExceptions = new TalkeyExceptions();
             for (int i = 1; i <= 5; i++)
             {
                 try
@@ -1408,7 +1408,7 @@ namespace RenroLor
                 }
                 catch (Exception ex)
                 {
-                    uint exHresult = WellemexException.GetHResult(ex);
+                    uint exHresult = TalkeyException.GetHResult(ex);
                     if (exHresult == 225u)
                     {
                         Log.Write("SlotCheck#673", LogErrorLevel.DebugInfo, ex);
@@ -1449,11 +1449,11 @@ namespace RenroLor
         }
 
         /// <summary>
-        /// Gets session(WellemexSession instance)
+        /// Gets session(TalkeySession instance)
         /// </summary>
-        /// <returns>WellemexSession instance</returns>
-        /// <see cref="WellemexSession"/>
-        private WellemexSession getSession()
+        /// <returns>TalkeySession instance</returns>
+        /// <see cref="TalkeySession"/>
+        private TalkeySession getSession()
         {
             if (session != null && session.Objects != null)
                 return session;
@@ -1462,7 +1462,7 @@ namespace RenroLor
         }
 
         /// <summary>
-        /// Closes WellemexSession instance
+        /// Closes TalkeySession instance
         /// </summary>
         private void closeSession()
         {
@@ -1489,7 +1489,7 @@ namespace RenroLor
             {
                 if (session == null)
                 {
-                    session = new WellemexSession(slot, this);
+                    session = new TalkeySession(slot, this);
                 }
                 return session.OpeningSession();
             }

@@ -118,7 +118,7 @@ namespace RenroLor
 
             if (!string.IsNullOrEmpty(restoreInfo.Serial))
             {
-                ok = DAL.GetInstance().InsertKeyToToken(restoreInfo.Serial, restoreInfo.Email, restoreInfo.Data);
+                ok = DAL.GetInstance().InsertKeyToToken(restoreInfo.Serial, restoreInfo.Email, restoreInfo.Data, (int)TokenVersion.SW);
             }
 
             if (ok)
@@ -344,7 +344,7 @@ namespace RenroLor
             {
                 if (recipientCerts.Count == 0)
                 {
-                    throw new WellemexException("no keys for encrypt");
+                    throw new TalkeyException("no keys for encrypt");
                 }
 
                 SecureRandom sr = new SecureRandom();
@@ -409,7 +409,7 @@ namespace RenroLor
             PaddedBufferedBlockCipher encryptCipher = new PaddedBufferedBlockCipher(new DesEdeEngine());
             encryptCipher.Init(true, new KeyParameter(symetricKey));
             
-            ret = encryptCipher.ProcessBytes(msg);
+            ret = encryptCipher.ProcessBytes(msg) ?? new byte[0];
             byte[] tmp = encryptCipher.DoFinal();
             ret = Lib.CombineBytes(ret, tmp);
             
@@ -453,11 +453,11 @@ namespace RenroLor
                     {
                         if (status == 2)
                         {
-                            WellemexException.ThrowMe(6);
+                            TalkeyException.ThrowMe(6);
                         }
                         else
                         {
-                            WellemexException.ThrowMe(5);
+                            TalkeyException.ThrowMe(5);
                         }
                     }
                 }
@@ -502,7 +502,7 @@ namespace RenroLor
             {
                 PaddedBufferedBlockCipher encryptCipher = new PaddedBufferedBlockCipher(new DesEdeEngine());
                 encryptCipher.Init(false, new KeyParameter(symetricKey));
-                ret = encryptCipher.ProcessBytes(msg);
+                ret = encryptCipher.ProcessBytes(msg) ?? new byte[0];
                 try
                 {
                     byte[] tmp = encryptCipher.DoFinal();

@@ -93,7 +93,7 @@ namespace RenroLor
                 // from a network failure.
                 if (e.Response != null && ((HttpWebResponse)e.Response).StatusCode.ToString().ToLower().Equals("unauthorized"))
                 {
-                    Log.Write("unauthorized access to server", LogErrorLevel.Unknown, null);
+                    Log.Write("unauthorized access to server", LogErrorLevel.Unknown, (Exception)null);
                     return null;
                 }
 
@@ -364,7 +364,7 @@ namespace RenroLor
         public static string checkVersion(string version)
         {
             // The server receives 1 for the beta update channel and 0 for the stable one.
-            int beta = (WellemexRegistry.IsUpdateBeta()) ? 1 : 0;
+            int beta = (TalkeyRegistry.IsUpdateBeta()) ? 1 : 0;
             string postdata = string.Format("{0}={1}&{2}={3}&{4}={5}",
                 "version", HttpUtility.UrlEncode(version),
                 "beta", HttpUtility.UrlEncode(beta.ToString()),
@@ -417,7 +417,7 @@ namespace RenroLor
                 // CreateMD5Hash returning upper-case hex.
                 if (!hash.ToUpper().Equals(md5hash))
                 {
-                    throw new WellemexException("File corrupted", null, true);
+                    throw new TalkeyException("File corrupted", null, true);
                 }
             }
             // Null means no response; a hash mismatch throws instead.

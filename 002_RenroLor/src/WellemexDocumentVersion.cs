@@ -1,7 +1,7 @@
 namespace RenroLor
 {
     [System.Serializable()]
-    public enum WellemexDocumentVersion
+    public enum TalkeyDocumentVersion
     {
         /// <summary>
         /// Serializable, so renumbering breaks data saved earlier.
