@@ -22,6 +22,7 @@ namespace Cryptware.NCryptoki
         internal readonly string Manufacturer;
         private IPkcs11Library library;
         private readonly Dictionary<ulong, bool> presence = new Dictionary<ulong, bool>();
+        private readonly object gate = new object();
 
         public Cryptoki(string dllName)
         {
@@ -36,14 +37,16 @@ namespace Cryptware.NCryptoki
         public int Initialize()
         {
             // Pkcs11Interop has already run C_Initialize when loading; note which slots hold a token.
-            return Call(() => { foreach (ISlot s in library.GetSlotList(SlotsType.WithOrWithoutTokenPresent)) presence[s.SlotId] = IsPresent(s); });
+            lock (gate) return Call(() => { foreach (ISlot s in library.GetSlotList(SlotsType.WithOrWithoutTokenPresent)) presence[s.SlotId] = IsPresent(s); });
         }
 
         public new int Finalize()
         {
-            IPkcs11Library lib = library;
-            library = null;
-            if (lib != null) lib.Dispose();
+            lock (gate)
+            {
+                if (library != null) library.Dispose();
+                library = null;
+            }
             return 0;
         }
 
@@ -53,34 +56,50 @@ namespace Cryptware.NCryptoki
 
         /// <summary>
         /// SoftHSM2 has no blocking C_WaitForSlotEvent: the slots are polled until one gains or
-        /// loses its token. Errors while polling are passed over; only a finalized library ends the wait.
+        /// loses its token. It never throws; once the library is finalized it waits for good.
         /// </summary>
         public Slot WaitForSlotEvent(int flags)
         {
             while (true)
             {
-                IPkcs11Library lib = library;
-                if (lib == null) throw new CryptokiException((int)CKR.CKR_CRYPTOKI_NOT_INITIALIZED);
-                try
+                lock (gate)
                 {
-                    foreach (ISlot s in lib.GetSlotList(SlotsType.WithOrWithoutTokenPresent))
+                    if (library == null) break;
+                    try
                     {
-                        bool present = IsPresent(s);
-                        bool known;
-                        presence.TryGetValue(s.SlotId, out known);
-                        if (known == present) continue;
-                        presence[s.SlotId] = present;
-                        return new Slot(this, s);
+                        foreach (ISlot s in library.GetSlotList(SlotsType.WithOrWithoutTokenPresent))
+                        {
+                            bool present = IsPresent(s);
+                            bool known;
+                            presence.TryGetValue(s.SlotId, out known);
+                            if (known == present) continue;
+                            presence[s.SlotId] = present;
+                            return new Slot(this, s);
+                        }
                     }
+                    catch (Pkcs11Exception) { }
                 }
-                catch (Exception) { }
                 Thread.Sleep(PollMilliseconds);
             }
+            Thread.Sleep(Timeout.Infinite);
+            return null;
         }
 
-        private static bool IsPresent(ISlot s)
+        /// <summary>
+        /// SoftHSM2 always offers a free slot holding a blank token, and keeps a slot "present"
+        /// after its token folder is deleted: a device counts as inserted only while its token is
+        /// initialised and readable.
+        /// </summary>
+        internal static bool IsPresent(ISlot s)
         {
-            return s.GetSlotInfo().SlotFlags.TokenPresent;
+            try
+            {
+                return s.GetSlotInfo().SlotFlags.TokenPresent && s.GetTokenInfo().TokenFlags.TokenInitialized;
+            }
+            catch (Pkcs11Exception)
+            {
+                return false;
+            }
         }
 
         private SlotList GetSlots(SlotsType type)
@@ -122,13 +141,16 @@ namespace Cryptware.NCryptoki
 
         public long SlotID { get { return (long)Inner.SlotId; } }
 
-        public bool IsTokenPresent { get { return Cryptoki.Call(() => Inner.GetSlotInfo().SlotFlags.TokenPresent); } }
+        public bool IsTokenPresent { get { return Cryptoki.IsPresent(Inner); } }
 
         public Token Token { get { return new Token(cryptoki, this); } }
 
+        /// <param name="label">blank-padded or cut to the 32 bytes of a PKCS#11 token label</param>
         public int InitToken(byte[] soPin, string label)
         {
-            return Cryptoki.Call(() => Inner.InitToken(soPin, System.Text.Encoding.UTF8.GetBytes(label)));
+            byte[] padded = System.Text.Encoding.UTF8.GetBytes(label.PadRight(32));
+            Array.Resize(ref padded, 32);
+            return Cryptoki.Call(() => Inner.InitToken(soPin, padded));
         }
 
         public int CloseAllSessions()
