@@ -272,7 +272,7 @@ namespace RenroLor
         public void ImportRootCertificate()
         {
             X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.MaxAllowed);
+            store.Open(OpenFlags.ReadWrite);
             store.Add(rootCertificate);
             store.Close();
         }

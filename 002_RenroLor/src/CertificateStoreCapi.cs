@@ -74,7 +74,7 @@ namespace RenroLor
             else
             {
                 X509Store store = new X509Store(storeName, StoreLocation.CurrentUser);
-                store.Open(OpenFlags.MaxAllowed);
+                store.Open(OpenFlags.ReadWrite);
                 store.Add(cert);
                 store.Close();
             }

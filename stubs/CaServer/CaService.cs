@@ -159,7 +159,6 @@ namespace CaServer
                 case "verifyOtp":
                 case "getInfo":
                 case "logPayment":
-                case "checkKeysCount":
                     return Reply("recorded", endpoint);
                 default:
                     return null;
