@@ -174,7 +174,7 @@ namespace LanraDor
                     {
                         // A failed create is only logged. The path is still returned, so callers
                         // must not assume it exists.
-                        mivoNixLib.GetInstance().LogWrite("GetCommonTempFolder#182", ex);
+                        myTalkeyLib.GetInstance().LogWrite("GetCommonTempFolder#182", ex);
                     }
                 }
             }
@@ -250,22 +250,22 @@ namespace LanraDor
         /// </summary>
         public static string GetFileInviteOft()
         {
-            return Path.Combine(WellemexRegistry.GetInstallPath(), FILENAME_INVITE_OFT);
+            return Path.Combine(TalkeyRegistry.GetInstallPath(), FILENAME_INVITE_OFT);
         }
 
         public static string GetTemplateEncryptedMail()
         {
-            return Path.Combine(WellemexRegistry.GetInstallPath(), FILENAME_ENCRYPTED_OFT);
+            return Path.Combine(TalkeyRegistry.GetInstallPath(), FILENAME_ENCRYPTED_OFT);
         }
 
         public static string GetFileClientExe()
         {
-            return Path.Combine(WellemexRegistry.GetInstallPath(), FILENAME_CLIENT);
+            return Path.Combine(TalkeyRegistry.GetInstallPath(), FILENAME_CLIENT);
         }
 
         public static string GetAnyFile(string fileExe)
         {
-            return Path.Combine(WellemexRegistry.GetInstallPath(), fileExe);
+            return Path.Combine(TalkeyRegistry.GetInstallPath(), fileExe);
         }
 
         public const string GuideMivoNixURL = "http://help.vendor.example";

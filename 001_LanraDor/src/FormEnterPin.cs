@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Talkey.Lib;
 
 namespace LanraDor
 {
@@ -28,7 +27,7 @@ namespace LanraDor
             // branches.
             if (myTalkeyLib.GetInstance().IsKestrelInstallation() == true)
             {// kestrel
-                logoBox.Image = Icons.talkey_kestrel_logo;
+                logoBox.Image = Icons.wellemex_kestrel_logo;
                 pictureBox2.Visible = false;
                 panGuiTop.BackColor = Constants.ColorKestrelDarkBlue;
                 panel1.BackColor = Constants.ColorKestrelBlue;
@@ -50,7 +49,7 @@ namespace LanraDor
             }
             else
             {// talkey
-                logoBox.Image = Icons.talkey_ikona_logo;
+                logoBox.Image = Icons.wellemex_ikona_logo;
             }
             #endregion
             

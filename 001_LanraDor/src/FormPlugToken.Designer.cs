@@ -109,13 +109,13 @@ namespace LanraDor
         #endregion
 
         private System.Windows.Forms.Panel pMain;
-        private WellemexGroupBox talkgbSettings;
+        private TalkeyGroupBox talkgbSettings;
         private System.Windows.Forms.Label labSetLang;
 
         private System.Windows.Forms.Button butChangePin;
         private System.Windows.Forms.Label labSetChangePin;
 
-        private WellemexComboBox talkcbSetLang;
+        private TalkeyComboBox talkcbSetLang;
         private System.Windows.Forms.Button butClose;
         private System.Windows.Forms.ToolTip toolTip1;
         private System.Windows.Forms.Label labPT_Info;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using mytalkeydll;
 
 
 namespace LanraDor 
@@ -40,7 +39,7 @@ namespace LanraDor
         {
             get
             {
-                return myWellemexLib.GetInstance().TokenConnected();
+                return myTalkeyLib.GetInstance().TokenConnected();
             }
         }
 

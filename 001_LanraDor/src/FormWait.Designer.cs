@@ -66,7 +66,7 @@ namespace LanraDor
             // 
             // logoBox
             // 
-            this.logoBox.Image = Icons.talkey_ikona_logo;
+            this.logoBox.Image = Icons.wellemex_ikona_logo;
             this.logoBox.Location = new System.Drawing.Point(33, 31);
             this.logoBox.Name = "logoBox";
             this.logoBox.Size = new System.Drawing.Size(185, 51);

@@ -12,13 +12,13 @@ namespace LanraDor
 
             if(myTalkeyLib.GetInstance().IsKestrelInstallation())
             {
-                this.logoBox.Image = Icons.talkey_kestrel_logo;
+                this.logoBox.Image = Icons.wellemex_kestrel_logo;
                 this.waitFormLabel.ForeColor = Constants.ColorKestrelLightBlue;
                 this.waitFormLabel.BackColor = Constants.ColorKestrelBlue;
                 this.panel1.BackColor = Constants.ColorKestrelBlue;
             }else
             {
-                this.logoBox.Image = Icons.talkey_ikona_logo;
+                this.logoBox.Image = Icons.wellemex_ikona_logo;
             }
         }
         /// <summary>
@@ -32,6 +32,24 @@ namespace LanraDor
         private void label1_Click(object sender, EventArgs e)
         {
 
+        }
+
+        /// <summary>
+        /// Starts a wait: the form stays on top and the percent label is hidden until the first
+        /// SetLabelPercent.
+        /// </summary>
+        public void StartShow()
+        {
+            this.TopMost = true;
+            this.labProgress.Visible = false;
+        }
+
+        /// <summary>
+        /// Ends the wait started by StartShow.
+        /// </summary>
+        public void CloseShow()
+        {
+            this.TopMost = false;
         }
 
         public void SetLabel(string label)

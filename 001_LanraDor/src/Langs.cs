@@ -27,7 +27,7 @@ namespace LanraDor
             // up duplicate entries.
             if (string.IsNullOrEmpty(text))
             {
-                text = Talkey.Lib.myTalkeyLib.GetInstance().GetResourceText("Email", key);
+                text = myTalkeyLib.GetInstance().GetResourceText("Email", key);
                 cached_key.Add(key);
                 cached_text.Add(text);
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using mytalkeydll;
 
 namespace LanraDor
 {
@@ -23,7 +22,7 @@ namespace LanraDor
         
         public static bool IsPerm(Functions func)
         {
-            return myWellemexLib.GetInstance().IsPerm((int)func);
+            return myTalkeyLib.GetInstance().IsPerm((int)func);
         }
 
     }
@@ -116,7 +115,7 @@ namespace LanraDor
             // Needs at least 3 bytes because the format check reads bytes 0 and 1.
             if (bytes == null || bytes.Length < 3)
             {
-                WellemexException.ThrowMe("MsgStruct:Deserialize#92: empty array");
+                TalkeyException.ThrowMe("MsgStruct:Deserialize#92: empty array");
             }
 
             // Anything that does not start with "<?" is taken to be base64, so raw XML without a
