@@ -14,5 +14,6 @@ namespace LanraDor
         Office2007  = 12, 
         Office2010  = 14, 
         Office2013  = 15,
+        Office365   = 16,
     } 
 }

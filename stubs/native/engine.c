@@ -7,6 +7,7 @@
  *   certs      one address a line: the addresses that have a certificate
  *   engine.log LogWrite lines and the calls of the client programs, which are not here
  *   destroyed  destroyed mail ids; opens-<id>: times a container was opened
+ *   profile    the default security profile of new mails (0 when absent)
  * Licence: LicenseLeftDays is 0 and IsPerm false, always.
  * Strings are UTF-8 in; returned strings are malloc'ed (the wrappers free() them). */
 #include <ctype.h>
@@ -188,6 +189,8 @@ int LicenseLeftDays(void) { return 0; }
 BOOL IsPerm(int func) { return 0; }
 
 BOOL IsEmailDestroyingEnabled(void) { return 0; }
+
+int GetSecurityProfile(void) { return state_int("profile", 0); }
 
 /* 1 when every address of the list (separated by , ; or spaces) has a line in `certs`. */
 int HasCert(const char *emails, BOOL downloadInThread)

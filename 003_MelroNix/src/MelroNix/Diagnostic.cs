@@ -35,7 +35,7 @@ namespace MelroNix
 
             // One RDO session serves the account list, the version line and the certificate step
             // below.
-            Redemption.RDOSession sesn = Globals.TalkeyAddIn.GetRdoSession(false);
+            Redemption.RDOSession sesn = Globals.WellemexAddIn.GetRdoSession(false);
 
             foreach(Redemption.RDOAccount acc in sesn.Accounts){
                 accounts += acc.Name + " ";
@@ -92,7 +92,7 @@ namespace MelroNix
 
                 // Reopens the same message through the RDO session by its entry ID to read the
                 // first attachment's raw bytes.
-                Redemption.RDOMail rdoMail = Globals.TalkeyAddIn.GetRdoSession(false).GetMessageFromID(mailItem.EntryID);
+                Redemption.RDOMail rdoMail = Globals.WellemexAddIn.GetRdoSession(false).GetMessageFromID(mailItem.EntryID);
 
                 string Fn;
                 // The temp folder is derived from the message entry ID and must exist before the
@@ -109,7 +109,7 @@ namespace MelroNix
                 // byte-array overload at run time.
                 System.IO.File.WriteAllBytes(Fn, (dynamic)arr);
           
-                certs = myTalkeyLib.GetInstance().GetCertInfo(Fn);
+                certs = myRenroLor.GetInstance().GetCertInfo(Fn);
                 // A multiline TextBox breaks lines only on CRLF, so bare "\n" is widened first.
                 // Each "|" then becomes a tab so the fields line up in columns.
                 certs = certs.Replace("\n", Environment.NewLine);
@@ -137,8 +137,8 @@ namespace MelroNix
 
             try
             {
-                Outlook.Explorer explorer = Globals.TalkeyAddIn.Application.ActiveExplorer();
-                Outlook.Accounts accounts = Globals.TalkeyAddIn.Application.Session.Accounts;
+                Outlook.Explorer explorer = Globals.WellemexAddIn.Application.ActiveExplorer();
+                Outlook.Accounts accounts = Globals.WellemexAddIn.Application.Session.Accounts;
 
                 // When no send account is set, the account owning the explorer's current folder is
                 // tried. If none owns it, the RDO session's current user is used.
@@ -147,7 +147,7 @@ namespace MelroNix
                     Outlook.Account account = SharedGlobals.GetAccountForFolder(explorer.CurrentFolder as Outlook.Folder, accounts);
                     if (account == null)
                     {
-                        ret = Globals.TalkeyAddIn.GetRdoSession(false).CurrentUser.SMTPAddress + " (1)";
+                        ret = Globals.WellemexAddIn.GetRdoSession(false).CurrentUser.SMTPAddress + " (1)";
                     }
                     else if (account.SmtpAddress == null)
                     {
@@ -169,7 +169,7 @@ namespace MelroNix
             }
             catch (Exception ex)
             {
-                myTalkeyLib.GetInstance().LogWrite("MailItemSender#123", ex);
+                myRenroLor.GetInstance().LogWrite("MailItemSender#123", ex);
             }
             return ret;
         }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Web;
-using WellemexLib;
+using RenroLor;
 using MelroNix.Gui;
 using MelroNix.Searching;
 using Microsoft.Office.Tools.Ribbon;
@@ -43,6 +43,32 @@ namespace MelroNix
         public event EventHandler OnMailSelected;
         public event EventHandler OnRepaintRibbon;
         public event PropertyChangedEventHandler OnTokenPropertyChanged; 
+
+        /// <summary>
+        /// Created by the add-in's Startup, after the ribbon exists and before any OpenedMailItem.
+        /// </summary>
+        public OutlookManager()
+        {
+            GetInstance = this;
+            Outlook.Application application = Globals.WellemexAddIn.Application;
+            explorer = application.ActiveExplorer();
+            inspectors = application.Inspectors;
+            mapiObject = application.Session.MAPIOBJECT;
+            openedMails = new List<Outlook.MailItem>();
+
+            timerTest = new System.Windows.Forms.Timer() { Interval = 500 };
+            timerTest.Tick += timerTest_Elapsed;
+            timerRibbonRepaint = new System.Windows.Forms.Timer() { Interval = OpenedMailItem.CACHE_STATUS_MS };
+            timerRibbonRepaint.Tick += timerRibbonRepaint_Tick;
+            mt_caller = new MainThreadCaller() { CallEvent = call_mainthread_event };
+            threadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
+
+            ((Outlook.ExplorerEvents_10_Event)explorer).SelectionChange += explorer_SelectionChange;
+            inspectors.NewInspector += inspectors_NewInspector;
+            searchApp = SearchEngineApp.Instance;
+            searchApp.OnEmailSelected += SearchApp_OnEmailSelected;
+            OnRepaintRibbon += (sender, e) => Globals.WellemexAddIn.ribbon.Invalidate();
+        }
 
         #region Properties
         public bool IsSecureEveryMail
@@ -86,7 +112,7 @@ namespace MelroNix
             if (found.IsWellemexEmail == true)
             {
                 OpenedMailItem opened = OpenedMailItems.GetInstance().GetOpenedMail(omail);
-                SharedGlobals.OpenEncryptedMail(opened);
+                SharedGlobals.OpenEncryptedMail(opened, false, "SearchApp_OnEmailSelected#89");
             }
             else
             {
@@ -122,6 +148,7 @@ namespace MelroNix
         public bool Init()
         {
             rdoSession = createRdoSession();
+            removingDrafts();
             if (deleteTempTimer == null)
             {
                 // The first cleanup runs one second after Init and then repeats once a day; the
@@ -212,7 +239,7 @@ namespace MelroNix
             }
             catch (System.Exception ex)
             {
-                myWellemexLib.GetInstance().LogWrite("CreateRdoSession#97", ex);
+                myRenroLor.GetInstance().LogWrite("CreateRdoSession#97", ex);
             }
             return ses;
         }
@@ -231,7 +258,7 @@ namespace MelroNix
                 {
                     System.IO.Directory.CreateDirectory(tempDir);
                 }
-                myWellemexLib.GetInstance().ClearTempFolder(tempDir, tempDirFiles);
+                myRenroLor.GetInstance().ClearTempFolder(tempDir, tempDirFiles);
 
                 // Delete temp mail files in the Outlook content cache
                 System.IO.DirectoryInfo dir2007 = new System.IO.DirectoryInfo(System.IO.Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.InternetCache), "Content.Outlook"));
@@ -240,7 +267,7 @@ namespace MelroNix
             }
             catch (System.Exception ex)
             {
-                WellemexLib.myWellemexLib.GetInstance().LogWrite("OutlookManager:removeAndCreateTempFolder#102", ex);
+                RenroLor.myRenroLor.GetInstance().LogWrite("OutlookManager:removeAndCreateTempFolder#102", ex);
             }
         }
 
@@ -308,7 +335,7 @@ namespace MelroNix
             }
             catch (System.Exception ex)
             {
-                myWellemexLib.GetInstance().LogWrite("timerRibbonRepaint_Tick#435", ex);
+                myRenroLor.GetInstance().LogWrite("timerRibbonRepaint_Tick#435", ex);
             }
         }
 
@@ -373,6 +400,41 @@ namespace MelroNix
             CheckMailSelected(true);
         }
         /// <summary>
+        /// Every window gets the close handler; a decrypted mail also gets the reply block.
+        /// </summary>
+        private void inspectors_NewInspector(Outlook.Inspector inspector)
+        {
+            ((Outlook.InspectorEvents_10_Event)inspector).Close += Inspector_Close;
+            Outlook.MailItem mail = inspector.CurrentItem as Outlook.MailItem;
+            OpenedMailItem opened = OpenedMailItems.GetInstance().GetOpenedMail(mail);
+            if (opened != null && OpenedMailItems.GetInstance().IsDecryptedEntryID(opened.GetID))
+            {
+                ((Outlook.ItemEvents_10_Event)mail).Reply += itemEvent_reply;
+            }
+        }
+        /// <summary>
+        /// The selected mail, from getSelectedMail. OnMailSelected is raised when it changes; its
+        /// open and read-complete events are subscribed once.
+        /// </summary>
+        private Outlook.MailItem checkSelectedMail(bool explorerPriority = false)
+        {
+            Outlook.MailItem mail = getSelectedMail(explorerPriority);
+            string entryId = (mail == null) ? null : mail.EntryID;
+            if (entryId == lastEntryId)
+            {
+                return mail;
+            }
+            lastEntryId = entryId;
+            if (mail != null && !openedMails.Contains(mail))
+            {
+                ((Outlook.ItemEvents_10_Event)mail).Open += mail_Open;
+                ((Outlook.ItemEvents_10_Event)mail).ReadComplete += mail_ReadComplete;
+                openedMails.Add(mail);
+            }
+            callMailSelected(mail);
+            return mail;
+        }
+        /// <summary>
         /// Sollte auf alle Fälle beachtet werden, da hier die Prüfung explizit aufgerufen wird
         /// und so der MailSelected-Timer gestoppt werden muss.
         /// </summary>
@@ -396,7 +458,7 @@ namespace MelroNix
             }
             catch (System.Exception ex)
             {
-                myWellemexLib.GetInstance().LogWrite("getSelectedMail#468", ex);
+                myRenroLor.GetInstance().LogWrite("getSelectedMail#468", ex);
             }
             return mail;
         }
@@ -405,7 +467,7 @@ namespace MelroNix
         {          
             try
             {
-                bool tokenStatus = myWellemexLib.GetInstance().TokenConnected();
+                bool tokenStatus = myRenroLor.GetInstance().TokenConnected();
                 // The token state is polled here and the event is raised only on a change; the
                 // event is invoked without a null check, and any exception it raises is caught
                 // below and ignored.
@@ -426,7 +488,7 @@ namespace MelroNix
         }
         string last_check_recips = null;
         bool send_exception1 = false;
-        private void checkInspector(Microsoft.Office.Interop.Outlook.Inspector inspector)
+        private void checkInspector(Microsoft.Office.Interop.Outlook.Inspector inspector, bool isClosed = false)
         {
             try
             {
@@ -445,13 +507,12 @@ namespace MelroNix
                     }
                     this.new_inspector_running = true;
                     OpenedMailItems ops = OpenedMailItems.GetInstance();
-                    bool isClosed = false;
-                    OpenedMailItem opened = ops.GetOpenedMail(objMail, out isClosed);
+                    bool isNewMail = false;
+                    OpenedMailItem opened = ops.GetOpenedMail(objMail, out isNewMail);
 
-                    // Returning here leaves new_inspector_running set to true, which skips all
-                    // later inspector checks.
                     if (opened == null)
                     {
+                        this.new_inspector_running = false;
                         return;
                     }
                     if (OpenedMailItem.isReadModeByMail(objMail) == false)
@@ -471,12 +532,13 @@ namespace MelroNix
 
                     opened.checkAccounts2007();
 
-                    // Cleanup for a closed inspector runs after the recipient and account checks:
+                    // Cleanup for a closing inspector (isClosed, from Inspector_Close) runs after
+                    // the recipient and account checks:
                     // the certificate cache is dropped and the decrypted entry id is removed from
                     // the opened list.
                     if (isClosed == true && opened != null)
                     {
-                        myWellemexLib.GetInstance().DeleteCertsCache();
+                        myRenroLor.GetInstance().DeleteCertsCache();
 
                         opened.ResetMailFrom();
 
@@ -493,7 +555,7 @@ namespace MelroNix
                     // failures are silent.
                     if (this.send_exception1 == false)
                     {
-                        myWellemexLib.GetInstance().LogWrite("checkInspector#661", ex);
+                        myRenroLor.GetInstance().LogWrite("checkInspector#661", ex);
                         this.send_exception1 = true;
                     }
                     
@@ -501,7 +563,7 @@ namespace MelroNix
             }
             catch (System.Exception ex)
             {
-                myWellemexLib.GetInstance().LogWrite("TimerInspectorEventsTick#531", ex);
+                myRenroLor.GetInstance().LogWrite("TimerInspectorEventsTick#531", ex);
             }
 
         }
@@ -530,7 +592,7 @@ namespace MelroNix
             }
             catch (System.Exception ex)
             {
-                WellemexLib.myWellemexLib.GetInstance().LogWrite("RemoveDraftMails#83", ex);
+                RenroLor.myRenroLor.GetInstance().LogWrite("RemoveDraftMails#83", ex);
             }
         }
         private void resetToolbar2007()
@@ -542,7 +604,7 @@ namespace MelroNix
             }
             catch (System.Exception ex)
             {
-                myWellemexLib.GetInstance().LogWrite("resetToolbar2007#754", ex);
+                myRenroLor.GetInstance().LogWrite("resetToolbar2007#754", ex);
             }
         }
         private void Inspector_Close()
@@ -557,6 +619,7 @@ namespace MelroNix
                 if (ins != null)
                 {
                     Outlook.MailItem  item = ins.CurrentItem as Outlook.MailItem;
+                    checkInspector(ins, true);
                     OpenedMailItems.GetInstance().RemoveOpenedMail(item);
                     item = null;
                     // A forced collection releases the COM reference to the mail right away,
@@ -567,7 +630,7 @@ namespace MelroNix
             }
             catch (System.Exception ex)
             {
-                WellemexLib.myWellemexLib.GetInstance().LogWrite("Inspector_Close#721", ex);
+                RenroLor.myRenroLor.GetInstance().LogWrite("Inspector_Close#721", ex);
             }
         }
     }
@@ -586,7 +649,7 @@ namespace MelroNix
                     resFile = "ExplorerRibbon2013.xml";
                     // Before 2013 the explorer falls back to the older layout file; the 2013 file
                     // is the default for everything newer.
-                    if (WellemexLib.OfficeVersions.GetOfficeVersion() < WellemexLib.OfficeVersions.OfficeVersion.ov2013) resFile = "ExplorerRibbon.xml"; // Keine eigene Oberfläche zu diesem Zeitpunkt!
+                    if (RenroLor.OfficeVersions.GetOfficeVersion() < LanraDor.OfficeVersion.Office2013) resFile = "ExplorerRibbon.xml"; // Keine eigene Oberfläche zu diesem Zeitpunkt!
                     break;
                 case "Microsoft.Outlook.Mail.Compose":
                     resFile = "ComposeRibbon.xml";
@@ -602,7 +665,7 @@ namespace MelroNix
             
             // A null result from getResourceText (no matching resource) makes this Replace throw;
             // an unknown ribbonId leaves resFile empty and looks up just the bare prefix.
-            if (myWellemexLib.GetInstance().IsKestrelInstallation() == true)
+            if (myRenroLor.GetInstance().IsKestrelInstallation() == true)
             {
                 // Only quoted occurrences are replaced, so the name changes where it is a whole
                 // XML attribute value and stays untouched inside longer strings.

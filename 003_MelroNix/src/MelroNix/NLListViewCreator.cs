@@ -140,7 +140,7 @@ namespace MelroNix
         /// <returns></returns>
         public bool RestoreColumnsWidthsFromRegs(string name, string folderName)
         {
-            string sizes = TalkeyRegistry.GetListViewCols(name, folderName);
+            string sizes = WellemexRegistry.GetListViewCols(name, folderName);
             if (string.IsNullOrEmpty(sizes)) return false;
             return RestoreColumnsWidths(sizes);
         }

@@ -5,7 +5,7 @@ namespace MelroNix
     using System.Linq;
     using System.Threading.Tasks;
 
-    using WellemexLib;
+    using RenroLor;
     using MelroNix.Gui;
 
     public partial class OpenedMailItem
@@ -91,7 +91,7 @@ namespace MelroNix
             SecureEveryMail = OutlookManager.GetInstance.IsSecureEveryMail;
 
             this.NoReply = false;
-            this.Destroyable = myWellemexLib.GetInstance().IsEmailDestroyingEnabled();
+            this.Destroyable = myRenroLor.GetInstance().IsEmailDestroyingEnabled();
 
             this.ribbon = Globals.WellemexAddIn.ribbon;
             this.SecurityProfile = Globals.WellemexAddIn.securityProfile;
@@ -137,7 +137,7 @@ namespace MelroNix
             if (String.IsNullOrEmpty(destroyId))
                 return false;
             string mailFrom = this.From;
-            if (!myWellemexLib.GetInstance().DestroyEmail(destroyId, mailFrom))
+            if (!myRenroLor.GetInstance().DestroyEmail(destroyId, mailFrom))
                 return false;
             try
             {
@@ -279,7 +279,7 @@ namespace MelroNix
                 this.IsStatusChecked = true;
                 return;
             }
-            if (!myWellemexLib.GetInstance().TokenConnected())
+            if (!myRenroLor.GetInstance().TokenConnected())
             {
                 this.IsStatusChecked = true;
                 return;
@@ -334,7 +334,7 @@ namespace MelroNix
         void checkCertificateStatus(ListString recipientsAddress)
         {
             checkCertificateStatusRunning = true;
-            this.HasSenderCert = myWellemexLibCall.HasSenderCert(mail_from, false) > 0;
+            this.HasSenderCert = myRenroLor.GetInstance().__HasSenderCert(mail_from, false) > 0;
 
             // Without a sender certificate, recipient certificates are not queried; HasCert and
             // HasNoCert keep their earlier values and are cached as they are.
@@ -356,7 +356,7 @@ namespace MelroNix
             // "a@x,b@y"; the result is counted as true only when it is above zero.
             string recips = String.Join( ",", recipientsAddress);
 
-            HasCert = myWellemexLibCall.HasCert(recips, false) > 0;
+            HasCert = myRenroLor.GetInstance().__HasCert(recips, false) > 0;
             HasNoCert = !HasCert;
 
             cachedCertStatus.UpdateInList(recipientsAddress, this);
@@ -423,7 +423,7 @@ namespace MelroNix
 
                         string cmd_line = string.Format("\"{0}\" {1}", tmp_file, "--decrypt");
 
-                        myWellemexLib.GetInstance().RunWellemexClient(cmd_line);
+                        myRenroLor.GetInstance().RunWellemexClient(cmd_line);
                     }
                     catch ( Exception ex ) {
                         Log.WriteLog(Log.LogLevel.Error, "attachmentRead#489", "ATT_FILENAME=[{0}], FOLDER=[{1}], EX={2}", att.FileName, tmp_folder, Lib.GetDetailException(ex) );
@@ -434,7 +434,7 @@ namespace MelroNix
             }
             catch(Exception ex)
             {
-                myWellemexLib.GetInstance().LogWrite("attachmentRead#424", ex);
+                myRenroLor.GetInstance().LogWrite("attachmentRead#424", ex);
                 return false;
             }
             return false;
@@ -581,7 +581,7 @@ namespace MelroNix
                     if (opened != null)
                     {
                         opened.RepaintRibbon();
-                        RibbonStatus.Get_EncryptButton_GetPressed(opened, checkStatus: false);
+                        RibbonStatus.Get_EncryptButton_GetPressed(opened, is_read_mode: false);
                     }
                 }
             }
@@ -646,14 +646,14 @@ namespace MelroNix
         {
             if (mail == null)
                 return true;
-            return Shared.IsMailSent(mail, check_also_if_saved_in_drafts: true);
+            return Shared.IsMailSent(mail, defaultValue: true);
         }
 
         public static OpenedMailItem CreateFrom(Microsoft.Office.Core.IRibbonControl control, bool checkActivationEmail = false)
         {
             Microsoft.Office.Interop.Outlook.Explorer exp = control.Context as Microsoft.Office.Interop.Outlook.Explorer;
             Microsoft.Office.Interop.Outlook.Inspector insp = control.Context as Microsoft.Office.Interop.Outlook.Inspector;
-            Microsoft.Office.Interop.Outlook.MailItem mail = Shared.GetMailFrom(insp, exp, checkActivationEmail: false);
+            Microsoft.Office.Interop.Outlook.MailItem mail = Shared.GetMailFrom(insp, exp, explorerPriority: false);
             OpenedMailItem item = OpenedMailItems.GetInstance().GetOpenedMail(mail);
             if (item == null)
                 return item;

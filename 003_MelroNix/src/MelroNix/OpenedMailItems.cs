@@ -5,7 +5,7 @@ namespace MelroNix
     using System.Linq;
 
     using System.Runtime.Serialization;
-    using WellemexLib;
+    using RenroLor;
 
     /// <summary>
     /// List of opened mails where equality means the same GetID, not the same object.

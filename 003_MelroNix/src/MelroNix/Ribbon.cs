@@ -2,7 +2,7 @@ using System;
 using Microsoft.Office.Tools.Ribbon;
 using System.Drawing;
 using MelroNix.Properties;
-using WellemexLib;
+using RenroLor;
 using Microsoft.Office.Core;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;

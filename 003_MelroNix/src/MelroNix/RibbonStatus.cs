@@ -1,5 +1,5 @@
 using System;
-using WellemexLib;
+using RenroLor;
 using MelroNix;
 using MelroNix.Gui;
 using MelroNix.Properties;
@@ -52,7 +52,7 @@ namespace MelroNix
             // The token is checked here, before any mail item is built, so
             // Get_EncryptButton_GetText is called with token_test false and does not check it
             // again.
-            if (!myWellemexLib.GetInstance().TokenConnected())
+            if (!myRenroLor.GetInstance().TokenConnected())
             {
                 return Langs.GetQtText("insert_key");
             }
@@ -72,7 +72,7 @@ namespace MelroNix
                 return "...";
             }
 
-            if (token_test && !myWellemexLib.GetInstance().TokenConnected())
+            if (token_test && !myRenroLor.GetInstance().TokenConnected())
             {
                 return Langs.GetQtText("insert_key");
             }
@@ -108,7 +108,7 @@ namespace MelroNix
                 return Langs.GetQtText("license_not_valid");
             }
 
-            if (!myWellemexLib.GetInstance().TokenConnected())
+            if (!myRenroLor.GetInstance().TokenConnected())
             {
                 return Langs.GetQtText("err_no_token");
             }
@@ -175,7 +175,7 @@ namespace MelroNix
             {
                 return getTaggedBmp(Resources.not_secured_disabled, "not_secured_disabled");
             }
-            if (!myWellemexLib.GetInstance().TokenConnected())
+            if (!myRenroLor.GetInstance().TokenConnected())
             {
                 return getTaggedBmp(Resources.not_secured_disabled, "not_secured_disabled");
             }
@@ -241,7 +241,7 @@ namespace MelroNix
                 return false;
             }
 
-            if (!myWellemexLib.GetInstance().TokenConnected())
+            if (!myRenroLor.GetInstance().TokenConnected())
             {
                 opened.IsButtonEncryptPressed = false;
                 return false;
@@ -283,7 +283,7 @@ namespace MelroNix
                 return false;
             }
 
-            if (!myWellemexLib.GetInstance().TokenConnected())
+            if (!myRenroLor.GetInstance().TokenConnected())
             {
                 return false;
             }
@@ -423,7 +423,7 @@ namespace MelroNix
                  return  "";
             }
 
-            if (!myWellemexLib.GetInstance().TokenConnected())
+            if (!myRenroLor.GetInstance().TokenConnected())
             {
                 return "";
             }
@@ -497,7 +497,7 @@ namespace MelroNix
                 return false;
             }
 
-            return myWellemexLibCall.IsPerm(Permissions.CONTACT_SEARCH);
+            return myRenroLor.GetInstance().__IsPerm(Permissions.CONTACT_SEARCH);
         }
 
         public static void SearchButton_OnAction(Office.IRibbonControl ribbon)
@@ -516,7 +516,7 @@ namespace MelroNix
             {
                 // Permission is checked again on click, because the enabled state may be stale
                 // when the click arrives.
-                if (!myWellemexLibCall.IsPerm(Permissions.CONTACT_SEARCH))
+                if (!myRenroLor.GetInstance().__IsPerm(Permissions.CONTACT_SEARCH))
                 {
                     LibGui.ShowInfoNoWnd(Langs.GetQtText("No permission for this function!"), null);
                     return;
@@ -583,7 +583,7 @@ namespace MelroNix
                 return;
             }
 
-            myWellemexLib.GetInstance().RunWellemexInvite();
+            myRenroLor.GetInstance().RunWellemexInvite();
         }
 
         public static bool InviteButton_GetVisible(Office.IRibbonControl ribbon)
@@ -603,7 +603,7 @@ namespace MelroNix
             }
 
             // Invite is hidden on Kestrel installations and shown otherwise.
-            return !myWellemexLib.GetInstance().IsKestrelInstallation();
+            return !myRenroLor.GetInstance().IsKestrelInstallation();
         }
 
         public static bool InviteButton_GetEnabled(Office.IRibbonControl ribbon)
@@ -615,7 +615,7 @@ namespace MelroNix
 
             // The token is checked here, before the permission lookup. Get_InviteButton_GetEnabled
             // checks permission only.
-            if (!myWellemexLib.GetInstance().TokenConnected())
+            if (!myRenroLor.GetInstance().TokenConnected())
             {
                 return false;
             }
@@ -631,7 +631,7 @@ namespace MelroNix
                 return false;
             }
 
-            return myWellemexLibCall.IsPerm(Permissions.EMAIL_INVITE,false);
+            return myRenroLor.GetInstance().__IsPerm(Permissions.EMAIL_INVITE);
         }
 
         public static string InviteButton_GetSuperTip(Office.IRibbonControl ribbon)
@@ -696,7 +696,7 @@ namespace MelroNix
             {
                 // Outside initialisation the installation type chooses the product name shown on
                 // the About button.
-                mytalkey = myWellemexLib.GetInstance().IsKestrelInstallation() ? "Garrovex" : "Wellemex";
+                mytalkey = myRenroLor.GetInstance().IsKestrelInstallation() ? "Garrovex" : "Wellemex";
             }
             return mytalkey;
         }
@@ -719,15 +719,15 @@ namespace MelroNix
             // Builds three lines, for example "Wellemex library: <version>", then "<add-in name>
             // AddIn version: <version> (64 bit)", then "Windows: 64 bit". The lines are separated
             // by CRLF.
-            string mytalkey = myWellemexLib.GetInstance().IsKestrelInstallation() ? "Garrovex" : "Wellemex";
+            string mytalkey = myRenroLor.GetInstance().IsKestrelInstallation() ? "Garrovex" : "Wellemex";
             String str = "";
-            str += mytalkey + " library: " + myWellemexLib.GetInstance().GetWellemexVersion();
+            str += mytalkey + " library: " + myRenroLor.GetInstance().GetWellemexVersion();
             str += "\r\n";
 
-            string AddInBit = WellemexLib.OfficeVersions.Is64bitOffice() ? "64" : "32";
-            str += WellemexLib.Lib.GetAddInName() + " AddIn version: " + WellemexLib.Lib.GetAssemblyVersion() + " (" + AddInBit + " bit)";
+            string AddInBit = RenroLor.OfficeVersions.Is64bitOffice() ? "64" : "32";
+            str += RenroLor.Lib.GetAddInName() + " AddIn version: " + RenroLor.Lib.GetAssemblyVersion() + " (" + AddInBit + " bit)";
 
-            string OSBit = WellemexLib.Lib.IsOs64() ? "64" : "32";
+            string OSBit = RenroLor.Lib.IsOs64() ? "64" : "32";
             str += "\r\n";
             str += "Windows: " + OSBit + " bit";
 
@@ -755,7 +755,7 @@ namespace MelroNix
             }
 
             // Non-Kestrel installations use the same image as during initialisation.
-            if (!myWellemexLib.GetInstance().IsKestrelInstallation())
+            if (!myRenroLor.GetInstance().IsKestrelInstallation())
             {
                 return getTaggedBmp(Resources.mytalkey, "mytalkey");
             }
@@ -804,7 +804,7 @@ namespace MelroNix
             catch { }
 
             // normal program flow        
-            myWellemexLib.GetInstance().RunWellemexClient();
+            myRenroLor.GetInstance().RunWellemexClient(string.Empty);
             return;
         }
 
@@ -844,7 +844,7 @@ namespace MelroNix
             {
                 // The token is checked before permission, so a user lacking both sees only the
                 // token error.
-                if (!myWellemexLib.GetInstance().TokenConnected())
+                if (!myRenroLor.GetInstance().TokenConnected())
                 {
                     LibGui.ShowError(Langs.GetQtText("err_no_token"), null, null, null);
                     return;

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using MelroNix.Gui;
-using WellemexLib;
+using RenroLor;
 using System.IO;
 
 
@@ -23,7 +23,7 @@ namespace MelroNix {
 
             deniableAtt = "";
 
-            if (myWellemexLib.GetInstance().IsKestrelInstallation()) {
+            if (myRenroLor.GetInstance().IsKestrelInstallation()) {
                 Icon = Icons.WellemexKestrel;
 
                 panel2.Visible = false;

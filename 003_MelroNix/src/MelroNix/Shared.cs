@@ -56,7 +56,7 @@ namespace MelroNix
                 Gui.LibGui.ShowInfoNoWnd(sb.ToString());
 
             } catch (Exception e) {
-                RenroLor.myTalkeyLib.GetInstance().LogWrite("DisplayAccountInformation#594", e);
+                RenroLor.myRenroLor.GetInstance().LogWrite("DisplayAccountInformation#594", e);
             }
 
 
@@ -99,7 +99,7 @@ namespace MelroNix
 
 			    }
             } catch( Exception e ) {
-                RenroLor.myTalkeyLib.GetInstance().LogWrite("GetSMTPAddressForRecipients#250", e);
+                RenroLor.myRenroLor.GetInstance().LogWrite("GetSMTPAddressForRecipients#250", e);
             }
 
             return list;
@@ -236,7 +236,7 @@ namespace MelroNix
                     }
                 }
             } catch( Exception e ) {
-                RenroLor.myTalkeyLib.GetInstance().LogWrite("IsEncrypted#362", e);
+                RenroLor.myRenroLor.GetInstance().LogWrite("IsEncrypted#362", e);
             }
 
             return false;
@@ -276,7 +276,7 @@ namespace MelroNix
                     mailItem.PropertyAccessor.SetProperty( PR_SECURITY_FLAGS, 0 );
                 }
             } catch( Exception e ) {
-                RenroLor.myTalkeyLib.GetInstance().LogWrite("UnsetEncryptButton#343", e);
+                RenroLor.myRenroLor.GetInstance().LogWrite("UnsetEncryptButton#343", e);
             }
         }
 
@@ -324,7 +324,7 @@ namespace MelroNix
                     }
                 }
             } catch( Exception e ) {
-                RenroLor.myTalkeyLib.GetInstance().LogWrite( "Shared:GetMailFrom#430", e );
+                RenroLor.myRenroLor.GetInstance().LogWrite( "Shared:GetMailFrom#430", e );
             }
 
             return mailItem;
@@ -370,7 +370,7 @@ namespace MelroNix
                     rdo_mail.Delete( redDeleteFlags.dfHardDelete );
                     return true;
                 } catch( Exception e ) {
-                    RenroLor.myTalkeyLib.GetInstance().LogWrite("Shared:RdoMailDelete#452", e);
+                    RenroLor.myRenroLor.GetInstance().LogWrite("Shared:RdoMailDelete#452", e);
                 }
             }
             try {
@@ -431,7 +431,7 @@ namespace MelroNix
         /// </summary>
         public static string GetLocalInboxId() {
             if( string.IsNullOrEmpty(localInboxId) ) {
-                foreach( Redemption.RDOStore str in Globals.TalkeyAddIn.GetRdoSession().Stores ) {
+                foreach( Redemption.RDOStore str in Globals.WellemexAddIn.GetRdoSession().Stores ) {
                     if ( str.StoreKind == TxStoreKind.skPstUnicode || str.StoreKind == TxStoreKind.skPstAnsi )
                     {
                         localInboxId = str.GetDefaultFolder(Redemption.rdoDefaultFolders.olFolderInbox).EntryID;

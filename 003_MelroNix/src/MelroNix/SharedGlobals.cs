@@ -2,6 +2,7 @@ using System;
 using Microsoft.Office.Interop.Outlook;
 using MelroNix.Gui;
 using RenroLor;
+using FormWait = LanraDor.FormWait;
 using Exception = System.Exception;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
@@ -66,10 +67,10 @@ namespace MelroNix
 
             try {
                 
-                // Missing token is raised as a TalkeyException so it takes the same message path
+                // Missing token is raised as a WellemexException so it takes the same message path
                 // as decrypt errors.
-                if( !myTalkeyLib.GetInstance().TokenConnected() ) {
-                    throw new RenroLor.TalkeyException( (int)RenroLor.TalkeyException.Keys.NoToken );
+                if( !myRenroLor.GetInstance().TokenConnected() ) {
+                    throw new RenroLor.WellemexException( (int)RenroLor.WellemexException.Keys.NoToken );
                 }
 
                 ShowWait();
@@ -87,7 +88,7 @@ namespace MelroNix
                 // nedelej nic, na to se spolieha
                 HideWait();
 
-            } catch( TalkeyException e ) {
+            } catch( WellemexException e ) {
                 HideWait();
                 string keyLang = string.Empty;
 
@@ -97,41 +98,41 @@ namespace MelroNix
                 // Cases that set isLogged false are expected user conditions. The flag is only
                 // read by the generic catch below, so it has no effect in this branch.
                 switch(e.GetExceptionNumber) {
-                    case (int) RenroLor.TalkeyException.Keys.NoToken:
+                    case (int) RenroLor.WellemexException.Keys.NoToken:
                         isLogged = false;
                         keyLang = "err_no_token";
                         infoMessage = true;
                         break;
 
-                    case (int) RenroLor.TalkeyException.Keys.DecryptFromTime:
+                    case (int) RenroLor.WellemexException.Keys.DecryptFromTime:
                         isLogged = false;
                         keyLang = "err_decrypt_time";
                         infoMessage = true;
                         removeMail = true;
                         break;
-                    case (int)RenroLor.TalkeyException.Keys.DecryptToTime:
+                    case (int)RenroLor.WellemexException.Keys.DecryptToTime:
                         isLogged = false;
                         keyLang = "err_decrypt_time";
                         infoMessage = true;
                         break;
-                    case (int) RenroLor.TalkeyException.Keys.DecryptCount:
-                    case (int) RenroLor.TalkeyException.Keys.DecryptCount2:
+                    case (int) RenroLor.WellemexException.Keys.DecryptCount:
+                    case (int) RenroLor.WellemexException.Keys.DecryptCount2:
                         keyLang = "err_decrypt_count";
                         isLogged = false;
                         infoMessage = true;
                         removeMail = true;
                         break;
 
-                    case (int) RenroLor.TalkeyException.Keys.UnknownMail:
-                        keyLang = myTalkeyLib.GetInstance().IsTokenSw() ? "err_decrypt_sw" : "err_decrypt_21";
+                    case (int) RenroLor.WellemexException.Keys.UnknownMail:
+                        keyLang = myRenroLor.GetInstance().IsTokenSw() ? "err_decrypt_sw" : "err_decrypt_21";
                         break;
-                    case (int) RenroLor.TalkeyException.Keys.BadParameters:
-                    case (int) RenroLor.TalkeyException.Keys.NoTalkeyInstalled:
-                        keyLang = myTalkeyLib.GetInstance().IsTokenSw() ? "err_decrypt_sw" : "err_decrypt_22";
+                    case (int) RenroLor.WellemexException.Keys.BadParameters:
+                    case (int) RenroLor.WellemexException.Keys.NoTalkeyInstalled:
+                        keyLang = myRenroLor.GetInstance().IsTokenSw() ? "err_decrypt_sw" : "err_decrypt_22";
                         break;
 
-                    case (int) RenroLor.TalkeyException.Keys.SmtpMailNullError:
-                    case (int) RenroLor.TalkeyException.Keys.SmtpMailNullError2:
+                    case (int) RenroLor.WellemexException.Keys.SmtpMailNullError:
+                    case (int) RenroLor.WellemexException.Keys.SmtpMailNullError2:
                         keyLang = "err_decrypt_web";
                         break;
 
@@ -143,7 +144,7 @@ namespace MelroNix
                             keyLang = string.Format(" (#{0})", e.GetExceptionNumber);
                         }
 
-                        keyLang = Langs.GetQtText( (myTalkeyLib.GetInstance().IsTokenSw()) ? "err_decrypt_sw" : "err_decrypt_21") + keyLang;
+                        keyLang = Langs.GetQtText( (myRenroLor.GetInstance().IsTokenSw()) ? "err_decrypt_sw" : "err_decrypt_21") + keyLang;
                         break;
                 }
 
@@ -160,7 +161,7 @@ namespace MelroNix
                         try {
                             opened.Mail.Delete();
                         } catch( Exception e2 ) {
-                            myTalkeyLib.GetInstance().LogWrite("OpenEncryptedMail#116", e2);
+                            myRenroLor.GetInstance().LogWrite("OpenEncryptedMail#116", e2);
                         }
                     }
 
@@ -175,7 +176,7 @@ namespace MelroNix
                 HideWait();
                 
                 if( isLogged ) {
-                    myTalkeyLib.GetInstance().LogWrite( errorFrom, e );
+                    myRenroLor.GetInstance().LogWrite( errorFrom, e );
                 }
                 MelroNix.Gui.LibGui.ShowErrorNoWnd( Langs.GetQtText("err_decrypt_21") );
             }
@@ -191,8 +192,8 @@ namespace MelroNix
             }
 
             try {
-                Explorer explorer = Globals.TalkeyAddIn.Application.ActiveExplorer();
-                Outlook.Accounts accounts = Globals.TalkeyAddIn.Application.Session.Accounts;
+                Explorer explorer = Globals.WellemexAddIn.Application.ActiveExplorer();
+                Outlook.Accounts accounts = Globals.WellemexAddIn.Application.Session.Accounts;
 
                 if( mailItem.SendUsingAccount == null ) {
                     // Falls to the session user below whenever GetAccountForFolder returns null,
@@ -202,7 +203,7 @@ namespace MelroNix
                     if( ptrAccount == null ) {
                         protoAccount = mailItem.Session.CurrentUser.Address;
                         if( !RenroLor.Lib.IsValidEmail( protoAccount ) ) {
-                            protoAccount = Globals.TalkeyAddIn.GetRdoSession().CurrentUser.SMTPAddress;
+                            protoAccount = Globals.WellemexAddIn.GetRdoSession().CurrentUser.SMTPAddress;
                         }
                     } else {
                         if( ptrAccount.SmtpAddress == null ) {
@@ -220,7 +221,7 @@ namespace MelroNix
                         }
                 }
             } catch( Exception e ) {
-                RenroLor.myTalkeyLib.GetInstance().LogWrite("MailItemSender#113", e);
+                RenroLor.myRenroLor.GetInstance().LogWrite("MailItemSender#113", e);
             }
 
             return protoAccount.ToLower();
@@ -243,7 +244,7 @@ namespace MelroNix
                 if( !RenroLor.Lib.IsValidEmail( protoAccount ) ) {
                     // prisel z multifaxu e-mail v nasem profilu
                     string entryId = mailItem.EntryID;
-                    Redemption.RDOAddressEntry aE = Globals.TalkeyAddIn.GetRdoSession().GetMessageFromID(entryId).Sender;
+                    Redemption.RDOAddressEntry aE = Globals.WellemexAddIn.GetRdoSession().GetMessageFromID(entryId).Sender;
 
                     if (aE != null)
                     {
@@ -271,7 +272,7 @@ namespace MelroNix
                     return is_outlook_2007.Value;
                 }
 
-                is_outlook_2007 = RenroLor.OfficeVersions.IsVersion2007(Globals.TalkeyAddIn.Application.Version );
+                is_outlook_2007 = RenroLor.OfficeVersions.IsVersion2007(Globals.WellemexAddIn.Application.Version );
                 return is_outlook_2007.Value;
             }
         }
@@ -281,7 +282,7 @@ namespace MelroNix
         /// 2007, otherwise the first account whose delivery store matches the folder's store.
         /// </summary>
         public static Account GetAccountForFolder(Outlook.Folder folder, Outlook.Accounts accounts) {
-            accounts = Globals.TalkeyAddIn.Application.Session.Accounts;
+            accounts = Globals.WellemexAddIn.Application.Session.Accounts;
             if( IsOutlook2007 ) {
                 return null;
             }
@@ -298,8 +299,8 @@ namespace MelroNix
             if( mailItem == null ) {
                 return null;
             }
-            Outlook.Explorer explorer = Globals.TalkeyAddIn.Application.ActiveExplorer();
-            Outlook.Accounts accounts = Globals.TalkeyAddIn.Application.Session.Accounts;
+            Outlook.Explorer explorer = Globals.WellemexAddIn.Application.ActiveExplorer();
+            Outlook.Accounts accounts = Globals.WellemexAddIn.Application.Session.Accounts;
 
             Outlook.Account useAccount = mailItem.SendUsingAccount;
             if( useAccount == null ) {
@@ -335,7 +336,7 @@ namespace MelroNix
             Outlook.Folder currentFolder = null;
 
             try {
-                currentFolder = (object)Globals.TalkeyAddIn.Application.ActiveExplorer().CurrentFolder as Outlook.Folder;
+                currentFolder = (object)Globals.WellemexAddIn.Application.ActiveExplorer().CurrentFolder as Outlook.Folder;
 
                 if( currentFolder == null ) {
                     return false;

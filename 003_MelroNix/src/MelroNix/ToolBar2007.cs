@@ -38,7 +38,7 @@ namespace MelroNix
 				// The image Tag is the cache key, so two bitmaps with the same Tag share one
 				// picture. An empty key is never stored, so untagged images are converted again on
 				// every call.
-				string key = WellemexLib.Lib.GetString(image.Tag, "");
+				string key = RenroLor.Lib.GetString(image.Tag, "");
 				if (cached_images.ContainsKey(key))
 				{
 					return cached_images[key];
@@ -65,7 +65,7 @@ namespace MelroNix
 				{
 					cached_masks = new Dictionary<string, IPictureDisp>();
 				}
-				string key = WellemexLib.Lib.GetString(image.Tag, "");
+				string key = RenroLor.Lib.GetString(image.Tag, "");
 				if (cached_masks.ContainsKey(key))
 				{
 					return cached_masks[key];
@@ -139,10 +139,10 @@ namespace MelroNix
 				if (!String.IsNullOrEmpty(data)) {
 					try {
 						string[] splitted = data.Split('~');
-						Location.X = WellemexLib.Lib.GetInt(splitted[0], 0);
-						Location.Y = WellemexLib.Lib.GetInt(splitted[1], 0);
-						Position = (MsoBarPosition)WellemexLib.Lib.GetInt(splitted[2], 0);
-						RowIndex = WellemexLib.Lib.GetInt(splitted[3], 0);
+						Location.X = RenroLor.Lib.GetInt(splitted[0], 0);
+						Location.Y = RenroLor.Lib.GetInt(splitted[1], 0);
+						Position = (MsoBarPosition)RenroLor.Lib.GetInt(splitted[2], 0);
+						RowIndex = RenroLor.Lib.GetInt(splitted[3], 0);
 						Use = true;
 					}
 					catch {
@@ -169,7 +169,7 @@ namespace MelroNix
 			{
 				return false;
 			}		
-			WellemexLib.WellemexRegistry.SavePlugin2007Position(tlb_position.ToString());
+			RenroLor.WellemexRegistry.SavePlugin2007Position(tlb_position.ToString());
 			return true;
 		}
 
@@ -195,7 +195,7 @@ namespace MelroNix
 			}		
 			try
 			{
-				string data = WellemexLib.WellemexRegistry.LoadPlugin2007Position();
+				string data = RenroLor.WellemexRegistry.LoadPlugin2007Position();
 				tlb_position = new Toolbar2007Position(data);
 				if (tlb_position.Use)
 				{
@@ -342,7 +342,7 @@ namespace MelroNix
 				}
 			}
 			catch (System.Exception ex) {
-				WellemexLib.myWellemexLib.GetInstance().LogWrite("Toolbar2007:UpdateToolbar#161", ex);
+				RenroLor.myRenroLor.GetInstance().LogWrite("Toolbar2007:UpdateToolbar#161", ex);
 			}
 		}
 

@@ -305,6 +305,11 @@ namespace RenroLor
             return string.Format("{0} / {1} / {2}", ex.Message, ex.Source, ex.StackTrace);
         }
 
+        public static string GetAddInName()
+        {
+            return System.IO.Path.GetFileNameWithoutExtension(Constants.FILENAME_OUTLOOK_PLUGIN);
+        }
+
         public static string GetAssemblyVersion()
         {
             return System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();

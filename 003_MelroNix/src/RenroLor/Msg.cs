@@ -1,4 +1,5 @@
 using System;
+using LanraDor;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;

@@ -2,6 +2,7 @@ namespace RenroLor
 {
     using Microsoft.Win32;
     using System;
+    using LanraDor;
 
     public class Permissions
     {
@@ -20,11 +21,13 @@ namespace RenroLor
             EMAIL_PREF_DESTROY_EMAIL = 15,
             EMAIL_PREF_MOBILE_DECRYPT = 16,
             EMAIL_PREF_DENIABLE = 17,
-
+            CONTACT_SEARCH = 18,
         }
+        public const int EMAIL_INVITE = (int)Functions.INVITE_GDPR;
+        public const int CONTACT_SEARCH = (int)Functions.CONTACT_SEARCH;
         public static bool IsPerm(Functions func)
         {
-            return myRenroLorCall.IsPerm((int)func);
+            return myRenroLor.GetInstance().__IsPerm((int)func);
 
         }
 

@@ -1,6 +1,7 @@
 namespace RenroLor
 {
     using System;
+    using FormEnterPin = LanraDor.FormEnterPin;
     using System.Windows.Forms;
     using MelroNix.Gui;
 

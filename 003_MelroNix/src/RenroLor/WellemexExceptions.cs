@@ -34,6 +34,20 @@ namespace RenroLor
         public const int EXC_DECRYPT_WEB        = 901;   // nepodarilo se dekryptovat 
         public const int WEB_CONNECTION_FAILED  = 903;   // chyba ve webcall
 
+        public enum Keys
+        {
+            NoToken = EXC_TOKEN_IS_NOT_CONNECTED,
+            DecryptFromTime = EXC_TIME_KEY_NOT_YET,
+            DecryptToTime = EXC_TIME_KEY_EXPIRED,
+            DecryptCount = EXC_COUNT_KEY_EXPIRED,
+            DecryptCount2 = EXC_KEY_REMOVED,
+            UnknownMail = EXC_DECRYPT_21,
+            BadParameters = EXC_DECRYPT_22,
+            NoTalkeyInstalled = EXC_DECRYPT_22b,
+            SmtpMailNullError = EXC_DECRYPT_WEB,
+            SmtpMailNullError2 = WEB_CONNECTION_FAILED,
+        }
+
 
         /// <summary>
         /// Defaults to EXC_UNKNOWN when only a message is given.

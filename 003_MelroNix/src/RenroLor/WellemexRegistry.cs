@@ -418,7 +418,7 @@ namespace RenroLor
             // Saves both a general entry and a per-folder entry; the return value reflects the
             // last write made.
             if (string.IsNullOrEmpty(lbName)) lbName = "any";
-            folderName = MelroNix.NLDiacritics.ToCestina(folderName);
+            folderName = NLDiacritics.ToCestina(folderName);
 
             bool r = setRegValue(keyForOutlookUI, string.Format("LVC.{0}", lbName), value);
             if (!string.IsNullOrEmpty(folderName)) r = setRegValue(keyForOutlookUI, string.Format("LVC.{0}.{1}", lbName, folderName), value);
@@ -428,7 +428,7 @@ namespace RenroLor
         public static string GetListViewCols(string lbName, string folderName)
         {
             if (string.IsNullOrEmpty(lbName)) lbName = "any";
-            folderName = MelroNix.NLDiacritics.ToCestina(folderName);
+            folderName = NLDiacritics.ToCestina(folderName);
 
             string r = null;
 

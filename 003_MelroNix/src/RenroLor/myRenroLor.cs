@@ -1,4 +1,5 @@
 using System;
+using LanraDor;
 using System.Linq;
 using System.Text;
 using System.Web;

@@ -5,7 +5,7 @@ namespace MelroNix.Gui {
     using System.Diagnostics;
     using System.Runtime.InteropServices;
     using System.Threading;
-    using WellemexLib;
+    using RenroLor;
 
     /// <summary>
     /// ready to use widgets and other GUI tools

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 
 using Outlook = Microsoft.Office.Interop.Outlook;
 
-using WellemexLib;
+using RenroLor;
 using MelroNix;
 
 namespace MelroNix.Searching
@@ -126,7 +126,7 @@ namespace MelroNix.Searching
         private void TimerCheckToken_Tick(object sender, EventArgs e)
         {
 
-            if (!myWellemexLib.GetInstance().TokenConnected() || !myWellemexLib.GetInstance().IsUserLogged(""))
+            if (!myRenroLor.GetInstance().TokenConnected() || !myRenroLor.GetInstance().IsUserLogged(""))
             {
                 this.preCloseFormSearch();
                 this.Close();
@@ -370,7 +370,7 @@ namespace MelroNix.Searching
                 butFilterClear.Enabled = true;
                 return;
             }
-            if (se.NowStatus == SearchEngine.SearchStatus.Inactive)
+            if (se.NowStatus == SearchEngine.SearchStatus.None)
             {
                 updateAppTitle();
                 tbSearch.Enabled = true;
@@ -645,7 +645,7 @@ namespace MelroNix.Searching
             }
 
             string s_widths = this.myListView.SaveColumnsWidths();
-            WellemexLib.WellemexRegistry.SetListViewCols(this.lvSearch.Name,
+            RenroLor.WellemexRegistry.SetListViewCols(this.lvSearch.Name,
                 this.selectedFolderName(), s_widths);
 
         }

@@ -2,6 +2,7 @@ using Microsoft.Office.Interop.Outlook;
 using Redemption;
 using MimeKit;
 using System;
+using RenroLor;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
@@ -153,7 +154,7 @@ namespace MelroNix.Searching
 
 		private string tr(string text)
 		{
-			return WellemexLib.Langs.GetQtText(text);
+			return RenroLor.Langs.GetQtText(text);
 		}
 
 		/// <summary> Prepare user if token is not logged in or it is still not connected
@@ -163,9 +164,9 @@ namespace MelroNix.Searching
 		internal bool PrepareUser()
 		{
 			// user is not logged in or token is removed from USB
-			if (!WellemexLib.myWellemexLib.GetInstance().TokenConnected() || !WellemexLib.myWellemexLib.GetInstance().IsUserLogged(""))
+			if (!RenroLor.myRenroLor.GetInstance().TokenConnected() || !RenroLor.myRenroLor.GetInstance().IsUserLogged(""))
 			{
-				if (WellemexLib.TokenHelper.EnterTokenPassword("") != WellemexLib.myWellemexLib.MsgResult.OK)
+				if (RenroLor.TokenHelper.EnterTokenPassword("") != RenroLor.TokenHelper.EnterTokenResults.Ok)
 				{
 					string text8 = tr("$user_is_not_logged_in");
 					Gui.FormMessageBox.ShowMe(null, "", text8, true);
@@ -226,7 +227,7 @@ namespace MelroNix.Searching
 			}
 			catch (Exception ex)
 			{
-				WellemexLib.myWellemexLib.GetInstance().LogWrite("GetFolders#384", ex);
+				RenroLor.myRenroLor.GetInstance().LogWrite("GetFolders#384", ex);
 			}
 		}
 
@@ -336,13 +337,13 @@ namespace MelroNix.Searching
 					}
 					catch (Exception ex)
 					{
-						WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "Searching#233", ex.Message);
+						RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "Searching#233", ex.Message);
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "Searching#239", ex.Message);
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "Searching#239", ex.Message);
 			}
 
 			EmailsTotal = fc;
@@ -409,7 +410,7 @@ namespace MelroNix.Searching
 					}
 					catch (Exception exSort)
 					{
-						WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "Searching#577", exSort.Message);
+						RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "Searching#577", exSort.Message);
 						items = null;
 					}
 
@@ -455,7 +456,7 @@ namespace MelroNix.Searching
 								{
 									errors_count++;
 									this.writeDebug("email#{0}: {1}", i, exItemGet.Message);
-									WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Warning, "Searching#613", exItemGet.Message);
+									RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Warning, "Searching#613", exItemGet.Message);
 									item = null; // přesto
 								}
 
@@ -594,13 +595,13 @@ namespace MelroNix.Searching
 										// Messages using advanced settings are never decrypted.
 										// They are either skipped or listed as unsearchable,
 										// depending on SetSearch_ShowEmailsAdvSet.
-										if (WellemexLib.myWellemexLib.GetInstance().IsAdvancedSettingsCount(att_data))
+										if (RenroLor.myRenroLor.GetInstance().IsAdvancedSettingsCount(att_data))
 										{
 											if (!SetSearch_ShowEmailsAdvSet)
 												continue;
 											else
 											{
-												foundItem.IsSearchable = false; foundItem.TextAround = WellemexLib.Langs.GetQtText("ThisEmailCannotBeSearched");
+												foundItem.IsSearchable = false; foundItem.TextAround = RenroLor.Langs.GetQtText("ThisEmailCannotBeSearched");
 												addFoundItem(foundItem);
 												continue;
 											}
@@ -610,7 +611,7 @@ namespace MelroNix.Searching
 
 										int decrypt_errcode;
 										string destroyable_id = null;
-										byte[] xml_data = WellemexLib.myWellemexLib.GetInstance().BufferDecrypt(att_data, out decrypt_errcode, out destroyable_id);
+										byte[] xml_data = RenroLor.myRenroLor.GetInstance().BufferDecrypt(att_data, out decrypt_errcode, out destroyable_id);
 										foundItem.DestroyableId = destroyable_id;
 										// A non-zero error code stops this email. It is listed
 										// with a translated "err_decrypt_<code>" text, or "! Error
@@ -703,7 +704,7 @@ namespace MelroNix.Searching
 											}
 											catch (Exception exAtt)
 											{
-												WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "Searching#812", exAtt.Message);
+												RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "Searching#812", exAtt.Message);
 											}
 										}
 									}
@@ -749,7 +750,7 @@ namespace MelroNix.Searching
 										}
 										catch (Exception ex)
 										{
-											WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "Searching#444", ex.Message);
+											RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "Searching#444", ex.Message);
 										}
 									}
 
@@ -922,7 +923,7 @@ namespace MelroNix.Searching
 										}
 										catch (Exception ex)
 										{
-											WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "Searching#444", ex.Message);
+											RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "Searching#444", ex.Message);
 										}
 									}
 
@@ -943,7 +944,7 @@ namespace MelroNix.Searching
 							catch (Exception exNoMsg)
 							{
 								// nic, není to mail..
-								WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "Searching#1023", exNoMsg.Message);
+								RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "Searching#1023", exNoMsg.Message);
 							}
 						}
 
@@ -1036,7 +1037,7 @@ namespace MelroNix.Searching
 				// Words are split on single spaces and empty pieces are dropped. If no words
 				// remain, And returns true (0 of 0) and Or returns false.
 				string[] tokens = searching_text.Split(' ');
-				WellemexLib.ListString ls = new WellemexLib.ListString();
+				RenroLor.ListString ls = new RenroLor.ListString();
 				foreach (string t in tokens)
 				{
 					string t1 = t.Trim();
@@ -1127,7 +1128,7 @@ namespace MelroNix.Searching
 		/// <summary> creates unique name of a temporary file </summary>
 		private string getUniFilename(string file, string ext, int hashCode)
 		{
-			string temp_folder = WellemexLib.myWellemexLib.GetInstance().GetTempFolder("ols");
+			string temp_folder = RenroLor.myRenroLor.GetInstance().GetTempFolder("ols");
 			string filename = "";
 			if (!string.IsNullOrEmpty(temp_folder))
 			{
@@ -1135,7 +1136,7 @@ namespace MelroNix.Searching
 				for (int attempt = 0; attempt < 1000; attempt++)
 				{
 					hashCode++;
-					hash = WellemexLib.Lib.CreateMD5Hash(string.Format("{0}+{1}", DateTime.Now.GetHashCode(), hashCode));
+					hash = RenroLor.Lib.CreateMD5Hash(string.Format("{0}+{1}", DateTime.Now.GetHashCode(), hashCode));
 					filename = string.Format("{0}-{1}.{2}", file, hash, ext);
 					filename = System.IO.Path.Combine(temp_folder, filename);
 					if (!System.IO.File.Exists(filename))
@@ -1144,12 +1145,20 @@ namespace MelroNix.Searching
 			}
 
 			if (string.IsNullOrEmpty(filename))
-				WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "getUniFilename#57", "cannot create temp file: {0},{1}", file, ext);
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getUniFilename#57", "cannot create temp file: {0},{1}", file, ext);
 
 			return filename;
 		}
 
 		/// <summary> reads text of the .doc document by MS Word </summary>
+		/// <summary>
+		/// .xls reader: not written yet; null sends the attachment down the raw-bytes path.
+		/// </summary>
+		private string getContent_OfficeExcel(byte[] att_data)
+		{
+			return null;
+		}
+
 		private string getContent_OfficeWord(MimePart mimePart, byte[] att_data)
 		{
 			if (att_data == null)
@@ -1199,7 +1208,7 @@ namespace MelroNix.Searching
 			}
 			catch (Exception ex)
 			{
-				WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "getContent_OfficeWord#83", ex.Message);
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_OfficeWord#83", ex.Message);
 			}
 
 			try
@@ -1208,7 +1217,7 @@ namespace MelroNix.Searching
 			}
 			catch (Exception ex)
 			{
-				WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "getContent_OfficeWord#84", ex.Message);
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_OfficeWord#84", ex.Message);
 			}
 
 			// Output is lowercased, like the other format readers except PDF.
@@ -1256,7 +1265,7 @@ namespace MelroNix.Searching
 			}
 			catch (Exception ex)
 			{
-				WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "getContent_OfficeOpenedXml#173", "ex={0}", ex.Message);
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_OfficeOpenedXml#173", "ex={0}", ex.Message);
 			}
 			stream.Dispose();
 
@@ -1283,7 +1292,7 @@ namespace MelroNix.Searching
 			}
 			catch (Exception ex)
 			{
-				WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "getContent_OfficeOpenedXml#236", "ex={0}", ex.Message);
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_OfficeOpenedXml#236", "ex={0}", ex.Message);
 			}
 
 			return sb.ToString().ToLower();
@@ -1315,7 +1324,7 @@ namespace MelroNix.Searching
 			}
 			catch (Exception ex)
 			{
-				WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "getContent_ExcelOpenedXml#312", "ex={0}", ex.Message);
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_ExcelOpenedXml#312", "ex={0}", ex.Message);
 			}
 
 			return sb.ToString().ToLower();
@@ -1353,7 +1362,7 @@ namespace MelroNix.Searching
 			}
 			catch (Exception ex)
 			{
-				WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "getContent_ExcelOpenedXml#312", "ex={0}", ex.Message);
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_ExcelOpenedXml#312", "ex={0}", ex.Message);
 			}
 
 			return sb.ToString().ToLower();
@@ -1409,7 +1418,7 @@ namespace MelroNix.Searching
 			}
 			catch (Exception ex)
 			{
-				WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "getContent_PptPpsOpenedXml#477", ex.Message);
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_PptPpsOpenedXml#477", ex.Message);
 			}
 
 			try
@@ -1418,7 +1427,7 @@ namespace MelroNix.Searching
 			}
 			catch (Exception ex)
 			{
-				WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "getContent_PptPpsOpenedXml#485", ex.Message);
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_PptPpsOpenedXml#485", ex.Message);
 			}
 
 			return sb.ToString().ToLower();
@@ -1451,14 +1460,14 @@ namespace MelroNix.Searching
 						}
 						catch (Exception ex)
 						{
-							WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "getContent_OdtOds#525", "ex={0}", ex.Message);
+							RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_OdtOds#525", "ex={0}", ex.Message);
 						}
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "getContent_OdtOds#576", "ex={0}", ex.Message);
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_OdtOds#576", "ex={0}", ex.Message);
 			}
 
 			return sb.ToString().ToLower();
@@ -1471,7 +1480,7 @@ namespace MelroNix.Searching
 			{
 				// iTextSharp is bound late from the installation folder through reflection. Only
 				// the reader, the text extractor and the simple strategy types are needed.
-				string dll_path = System.IO.Path.Combine(WellemexLib.WellemexRegistry.GetInstallPath(), "itextsharp.dll");
+				string dll_path = System.IO.Path.Combine(RenroLor.WellemexRegistry.GetInstallPath(), "itextsharp.dll");
 				pdf_dll = Assembly.LoadFile(dll_path);
 				pdfReader_type = pdf_dll.GetType("iTextSharp.text.pdf.PdfReader");
 				pdfTextExtractor_type = pdf_dll.GetType("iTextSharp.text.pdf.parser.PdfTextExtractor");
@@ -1481,7 +1490,7 @@ namespace MelroNix.Searching
 			}
 			catch (Exception ex)
 			{
-				WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "loadPdfLibrary#41", "ex={0}", ex.Message);
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "loadPdfLibrary#41", "ex={0}", ex.Message);
 				pdf_dll_failed = true;
 				return false;
 			}
@@ -1516,7 +1525,7 @@ namespace MelroNix.Searching
 			}
 			catch (Exception ex)
 			{
-				WellemexLib.Log.WriteLog(WellemexLib.Log.LogLevel.Error, "getContent_Pdf#68", "ex={0}", ex.Message);
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_Pdf#68", "ex={0}", ex.Message);
 			}
 
 			// Unlike the other readers, the PDF text is not lowercased.
