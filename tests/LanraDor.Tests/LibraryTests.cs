@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Text;
+using Microsoft.Win32;
+using Xunit;
+
+namespace LanraDor.Tests
+{
+    public class LibraryTests
+    {
+        public LibraryTests() { Installed.Ensure(); }
+
+        [Fact]
+        public void TextsComeFromTheEngineByKey()
+        {
+            Assert.Equal("enter_password", Langs.GetQtText("enter_password"));
+            Assert.Equal("a 1 b x", Langs.StringFormatC("a %1 b %2", 1, "x"));
+        }
+
+        [Fact]
+        public void PermissionsAreRefusedByTheLicence()
+        {
+            Assert.False(Permissions.IsPerm(Permissions.Functions.EMAIL_DESTROY));
+            Assert.Equal(0, myTalkeyLib.GetInstance().LicenseLeftDays());
+        }
+
+        [Fact]
+        public void ExceptionsAreLogged()
+        {
+            Assert.Throws<TalkeyException>(() => TalkeyException.ThrowMe("logged#1"));
+            Assert.Contains("logged#1", Installed.Log());
+        }
+
+        [Fact]
+        public void SettingsAndThunderbirdRegistration()
+        {
+            TalkeyRegistry.SetLanguage("cs-CZ");
+            Assert.Equal("cs-CZ", TalkeyRegistry.GetLanguage());
+            TalkeyRegistry.RegisterThunderbirdPlugin();
+            Assert.True(TalkeyRegistry.IsRegisteredThunderbirdPlugin());
+            TalkeyRegistry.UnregisterThunderbirdPlugin();
+            Assert.False(TalkeyRegistry.IsRegisteredThunderbirdPlugin());
+        }
+
+        [Fact]
+        public void OfficeVersionIsTheHighestInstalled()
+        {
+            Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Office\12.0").Close();
+            Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Office\14.0").Close();
+            Assert.Equal(OfficeVersion.Office2010, OfficeVersions.GetOfficeVersion());
+        }
+
+        [Fact]
+        public void MsgStructRoundTripsAndRefusesEmpty()
+        {
+            MsgStruct msg = new MsgStruct { Message = Encoding.UTF8.GetBytes("hello") };
+            msg.RecipientAdd(new MsgRecipientStruct { CertificateHash = "AB12" });
+            msg.SetNoReply();
+            MsgStruct back = MsgStruct.Deserialize(msg.Serialize(true));
+            Assert.Equal("hello", Encoding.UTF8.GetString(back.Message));
+            Assert.Equal("AB12", back.GetRecipients()[0].CertificateHash);
+            Assert.Equal("1", back.Prefs);
+            Assert.Equal(TypeMsgStruct.MSG_10_SYMBOLS, back.TypeMsg);
+            Assert.Throws<TalkeyException>(() => MsgStruct.Deserialize(new byte[0]));
+        }
+
+        [Fact]
+        public void PasswordStrength()
+        {
+            Assert.False(CheckPasswordStrengh.CheckPasswordLength("123"));
+            Assert.True(CheckPasswordStrengh.CheckPasswordLength("1234"));
+            Assert.Equal(33, CheckPasswordStrengh.GetPasswordStrenghPerc("abcd"));
+            Assert.Equal(100, CheckPasswordStrengh.GetPasswordStrenghPerc("Z@$edaCk@2014"));
+        }
+
+        [Fact]
+        public void PanelPlacerStacksVisibleControls()
+        {
+            var parent = new System.Windows.Forms.Panel();
+            var a = new System.Windows.Forms.Label { Top = 10, Height = 30 };
+            var hidden = new System.Windows.Forms.Label { Top = 20, Height = 50, Visible = false };
+            var b = new System.Windows.Forms.Label { Top = 100, Height = 40 };
+            parent.Controls.AddRange(new System.Windows.Forms.Control[] { a, hidden, b });
+            new PanelPlacer(parent.Controls).AutoArrange();
+            Assert.Equal(10, a.Top);
+            Assert.Equal(56, b.Top);
+        }
+
+        [Fact]
+        public void EngineContainerRoundTripWithOpenCount()
+        {
+            Installed.Token("1234");
+            string file = Path.Combine(Installed.Engine, "a.txt");
+            File.WriteAllText(file, "secret");
+            myTalkeyLib lib = myTalkeyLib.GetInstance();
+            Assert.Equal(0, lib.FileEncrypt(file, "a@b.cz", 0, 0, 1, 30, 1, "d-1", null, null, 0));
+            Assert.True(lib.IsNoReply(file));
+            string copy = file + ".copy";
+            File.Copy(file, copy);
+            Assert.Equal(0, lib.FileDecrypt(file, out bool noReply, out int close, out string id, out int from, out int to, false));
+            Assert.Equal("secret", File.ReadAllText(file));
+            Assert.True(noReply);
+            Assert.Equal(30, close);
+            Assert.Equal("d-1", id);
+            // The open count is spent; a plain file is no container.
+            Assert.Equal(24, lib.FileDecrypt(copy, out noReply, out close, out id, out from, out to, false));
+            Assert.Equal(21, lib.FileDecrypt(file, out noReply, out close, out id, out from, out to, false));
+        }
+    }
+}
