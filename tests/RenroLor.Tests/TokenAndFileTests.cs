@@ -16,6 +16,7 @@ namespace RenroLor.Tests
         /// <summary>A fresh software token holding alice's key, with the PIN set.</summary>
         static Token AliceToken(string pin = TestEnv.Pin)
         {
+            Token.SetSw(true);
             Token token = Token.ReloadInstance();
             Assert.Equal(TokenError.OK, token.ImportPrivateCertificate(null, null, TestEnv.AliceBackup));
             token.SetTokenPassword(pin);
