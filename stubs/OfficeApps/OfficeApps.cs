@@ -1,5 +1,5 @@
-// Stand-in for the Office programs Word, PowerPoint and Excel (Microsoft.Office.Interop.Word,
-// .PowerPoint, .Excel) that the search opens attachments with: the types it names, compiled into
+// Stand-in for the Office programs Word and PowerPoint (Microsoft.Office.Interop.Word,
+// .PowerPoint) that the search opens attachments with: the types it names, compiled into
 // the add-in as embedded interop types are. None of the programs is installed here, so creating
 // one fails as COM activation of an unregistered class does.
 using System.Collections;
@@ -46,9 +46,4 @@ namespace Microsoft.Office.Interop.PowerPoint
     public interface Shape { MsoTriState HasTextFrame { get; } TextFrame TextFrame { get; } }
     public interface TextFrame { MsoTriState HasText { get; } TextRange TextRange { get; } }
     public interface TextRange { string Text { get; } }
-}
-
-namespace Microsoft.Office.Interop.Excel
-{
-    public interface Workbook { }
 }

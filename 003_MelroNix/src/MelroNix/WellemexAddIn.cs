@@ -43,7 +43,9 @@ namespace MelroNix
 
         internal void StartSearchForm()
         {
-            new FormSearch().Show();
+            var form = new FormSearch();
+            form.Show();
+            form.GuiReady();
         }
 
         private void WellemexAddIn_Startup(object sender, EventArgs e)

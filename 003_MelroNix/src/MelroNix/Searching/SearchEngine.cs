@@ -269,7 +269,7 @@ namespace MelroNix.Searching
 			}
 
 			// do stromu přidám jen jednu složku
-			if (folder_one != null)
+			if (folder_one != null && SetSearch_SelectFolder != SearchFolders.AllFolders)
 			{
 				folders.Add(folder_one);
 				OnFolderSelected?.Invoke(folder_one.Name, new EventArgs());
@@ -399,9 +399,9 @@ namespace MelroNix.Searching
 			try
 			{
 				// pro každý folder
+				is_searching = true;
 				for (int folderIndex=PausedFolder; folderIndex< folders.Count; folderIndex++)
 				{
-					is_searching = true;
 					Folder family = folders.ElementAt(folderIndex);
 					try
 					{
@@ -419,8 +419,10 @@ namespace MelroNix.Searching
 						if (!is_searching)
 							break;
 
-						// get items
-						for (int i = PausedMail; i < items.Count; i++)
+						// get items; only the paused folder resumes at the paused mail
+						int firstMail = PausedMail;
+						PausedMail = 0;
+						for (int i = firstMail; i < items.Count; i++)
 						{
 							try
 							{
@@ -834,9 +836,10 @@ namespace MelroNix.Searching
 															{
 																var decoder = new MimeKit.Encodings.QuotedPrintableDecoder(true);
 																// The output buffer is sized from the decoder's
-																// estimate for the input length.
+																// estimate and cut to the decoded length.
 																byte[] __tmp__buf = new byte[decoder.EstimateOutputLength(att_data.Length)];
-																decoder.Decode(att_data, 0, att_data.Length, __tmp__buf);
+																int decoded = decoder.Decode(att_data, 0, att_data.Length, __tmp__buf);
+																Array.Resize(ref __tmp__buf, decoded);
 																att_data = __tmp__buf;
 																__tmp__buf = null;
 															}
@@ -1097,12 +1100,12 @@ namespace MelroNix.Searching
 
 			byte[] att_data = (byte[])rdo_att.AsArray;
 
-			var stream = new System.IO.MemoryStream(att_data);
-			// The attachment bytes are parsed as a MIME entity. A result that is not a single
-			// MimePart becomes null, and isRealAttachment then rejects it.
-			var eml = MimeKit.MimeEntity.Load(stream) as MimePart;
-			stream.Close();
-			stream.Dispose();
+			// The attachment bytes are the file itself: they become an attachment part typed by
+			// the file name's extension.
+			var eml = new MimePart(ContentType.Parse(MimeTypes.GetMimeType(rdo_att.FileName)));
+			eml.Content = new MimeContent(new System.IO.MemoryStream(att_data));
+			eml.ContentDisposition = new ContentDisposition(ContentDisposition.Attachment);
+			eml.FileName = rdo_att.FileName;
 
 			return eml;
 		}
@@ -1151,14 +1154,6 @@ namespace MelroNix.Searching
 		}
 
 		/// <summary> reads text of the .doc document by MS Word </summary>
-		/// <summary>
-		/// .xls reader: not written yet; null sends the attachment down the raw-bytes path.
-		/// </summary>
-		private string getContent_OfficeExcel(byte[] att_data)
-		{
-			return null;
-		}
-
 		private string getContent_OfficeWord(MimePart mimePart, byte[] att_data)
 		{
 			if (att_data == null)
@@ -1221,6 +1216,63 @@ namespace MelroNix.Searching
 			}
 
 			// Output is lowercased, like the other format readers except PDF.
+			return sb.ToString().ToLower();
+		}
+
+		/// <summary> reads text of the .xls document by MS Excel </summary>
+		private string getContent_OfficeExcel(byte[] att_data)
+		{
+			if (att_data == null)
+				return null;
+
+			StringBuilder sb = new StringBuilder();
+			string filename = getUniFilename("temp", "xls", att_data.GetHashCode());
+			if (string.IsNullOrEmpty(filename))
+				return "";
+
+			try
+			{
+				// A single Excel instance is created on first use and reused. The workbook is
+				// opened read-only and every used cell of every sheet is read.
+				if (app_excel == null)
+					app_excel = new Xl.Application();
+
+				var fs = new System.IO.FileStream(filename, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+				fs.Write(att_data, 0, att_data.Length);
+				fs.Close();
+				fs.Dispose();
+
+				Xl.Workbook workbook = app_excel.Workbooks.Open(filename, ReadOnly: true);
+
+				foreach (Xl.Worksheet sheet in workbook.Worksheets)
+				{
+					foreach (Xl.Range cell in sheet.UsedRange)
+					{
+						string text = NLConvs.PString(cell[Type.Missing]);
+						if (!string.IsNullOrEmpty(text))
+						{
+							sb.Append(text.Trim());
+							sb.Append(" ");
+						}
+					}
+				}
+
+				workbook.Close(false);
+			}
+			catch (Exception ex)
+			{
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_OfficeExcel#83", ex.Message);
+			}
+
+			try
+			{
+				System.IO.File.Delete(filename);
+			}
+			catch (Exception ex)
+			{
+				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_OfficeExcel#84", ex.Message);
+			}
+
 			return sb.ToString().ToLower();
 		}
 
