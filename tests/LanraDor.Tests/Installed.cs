@@ -55,7 +55,7 @@ namespace LanraDor.Tests
 
         /// <summary>
         /// Runs act on each tick while a dialog is open, as the user's hand: the last open form
-        /// and the tick number.
+        /// and the tick number; after 40 ticks the dialog is disposed.
         /// </summary>
         public static Timer User(Action<Form, int> act)
         {
@@ -63,8 +63,14 @@ namespace LanraDor.Tests
             Timer timer = new Timer { Interval = 300 };
             timer.Tick += (s, e) =>
             {
-                if (Application.OpenForms.Count > 0)
-                    act(Application.OpenForms[Application.OpenForms.Count - 1], tick++);
+                if (Application.OpenForms.Count == 0)
+                    return;
+                Form form = Application.OpenForms[Application.OpenForms.Count - 1];
+                // A dialog that never closes fails its test instead of hanging the run.
+                if (tick > 40)
+                    form.Dispose();
+                else
+                    act(form, tick++);
             };
             timer.Start();
             return timer;
