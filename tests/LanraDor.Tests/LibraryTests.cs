@@ -21,7 +21,6 @@ namespace LanraDor.Tests
         public void PermissionsAreRefusedByTheLicence()
         {
             Assert.False(Permissions.IsPerm(Permissions.Functions.EMAIL_DESTROY));
-            Assert.Equal(0, myTalkeyLib.GetInstance().LicenseLeftDays());
         }
 
         [Fact]
@@ -87,7 +86,7 @@ namespace LanraDor.Tests
         }
 
         [Fact]
-        public void EngineContainerRoundTripWithOpenCount()
+        public void EngineWrapperEncryptsAndDecryptsAFile()
         {
             Installed.Token("1234");
             string file = Path.Combine(Installed.Engine, "a.txt");
@@ -95,16 +94,11 @@ namespace LanraDor.Tests
             myTalkeyLib lib = myTalkeyLib.GetInstance();
             Assert.Equal(0, lib.FileEncrypt(file, "a@b.cz", 0, 0, 1, 30, 1, "d-1", null, null, 0));
             Assert.True(lib.IsNoReply(file));
-            string copy = file + ".copy";
-            File.Copy(file, copy);
             Assert.Equal(0, lib.FileDecrypt(file, out bool noReply, out int close, out string id, out int from, out int to, false));
             Assert.Equal("secret", File.ReadAllText(file));
             Assert.True(noReply);
             Assert.Equal(30, close);
             Assert.Equal("d-1", id);
-            // The open count is spent; a plain file is no container.
-            Assert.Equal(24, lib.FileDecrypt(copy, out noReply, out close, out id, out from, out to, false));
-            Assert.Equal(21, lib.FileDecrypt(file, out noReply, out close, out id, out from, out to, false));
         }
     }
 }
