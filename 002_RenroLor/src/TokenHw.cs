@@ -468,12 +468,13 @@ namespace RenroLor
                 return TokenError.TOKEN_IS_NOT_CONNECTED;
             }
 
+            // Private keys are found only once logged in.
+            openSessionAndLogin();
+
             if (keyExists(certificate))
             {
                 return TokenError.KEY_ALREADY_EXISTS;
             }
-
-            openSessionAndLogin();
 
             deleteKey(certificate);
 

@@ -117,6 +117,7 @@ namespace RenroLor.Tests
             // did not issue it, so it is not offered as an own one.
             DAL.GetInstance().ReplaceIntoCertificates(cert.GetCertificate.RawData, cert.GetCertificate.SerialNumber, cert.Email, cert.NotAfter, DateTime.Now);
             Assert.Equal(TokenError.OK, token.ImportPrivateCertificate(cert, Pin, null));
+            token = Connect();
             Assert.Equal(TokenError.KEY_ALREADY_EXISTS, token.ImportPrivateCertificate(cert, Pin, null));
             Assert.False(token.IsEmpty());
             Assert.Empty(token.GetAllPrivateCertificates());
