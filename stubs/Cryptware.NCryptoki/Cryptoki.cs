@@ -11,8 +11,8 @@ namespace Cryptware.NCryptoki
 {
     public class Cryptoki
     {
-        public const string ModuleVariable = "NCRYPTOKI_MODULE";
-        public const string DefaultModule = "/usr/lib/softhsm/libsofthsm2.so";
+        private const string ModuleVariable = "NCRYPTOKI_MODULE";
+        private const string DefaultModule = "/usr/lib/softhsm/libsofthsm2.so";
         private const int PollMilliseconds = 200;
 
         public static string Licensee { get; set; }
