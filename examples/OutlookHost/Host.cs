@@ -122,6 +122,7 @@ namespace OutlookHost
         /// <summary>The VSTO life cycle up to Startup; the ribbon is asked for before Startup.</summary>
         public void Start()
         {
+            Outlook.ActiveExplorer().CommandBars = new Microsoft.Office.Core.CommandBars();
             AddIn = new MelroNix.WellemexAddIn(new Factory(), this);
             AddIn.Initialize();
             AddIn.FinishInitialization();

@@ -7,7 +7,8 @@
 //        [--answer yes|no] ACTION...
 // Actions: ribbon | select ENTRYID | open ENTRYID | compose TO SUBJECT | state CONTROL [WINDOW] |
 //          click CONTROL [WINDOW] | reply | save | autosave | close | wait MS
-//          (WINDOW: explorer, or inspector = the active inspector; the default)
+//          (WINDOW: explorer, or inspector = the active inspector; the default) |
+//          toolbar [click N | move POSITION LEFT TOP ROW] (Outlook 2007, see Toolbar.cs)
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -116,6 +117,9 @@ namespace OutlookHost
                     break;
                 case "close":
                     outlook.ActiveInspector().Close(Outlook.OlInspectorClose.olDiscard);
+                    break;
+                case "toolbar":
+                    Toolbar.Perform(outlook, actions);
                     break;
                 case "wait":
                     Host.Pump(int.Parse(actions.Dequeue()));

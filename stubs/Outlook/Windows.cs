@@ -24,7 +24,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public event ExplorerEvents_10_SelectionChangeEventHandler SelectionChange;
         /// <summary>The Office command bars of this window (Outlook 2007); the host supplies them.</summary>
-        public object CommandBars { get; set; }
+        public dynamic CommandBars { get; set; }
         public Selection Selection { get { return new Selection(selected); } }
 
         /// <summary>Switching folders clears the selection.</summary>

@@ -368,10 +368,45 @@ namespace MelroNix
 			RibbonStatus.Make_SearchButton_OnAction(getOpenedMailItem(Ctrl.Tag));
 		}
 		
+		/// <summary>
+		/// Builds the temporary toolbar of the explorer with its buttons, restores its saved
+		/// position and updates the buttons whenever the selected mail changes.
+		/// </summary>
 		internal ToolBar2007(Microsoft.Office.Interop.Outlook.Explorer explorer)
 		{
 			this.explorer = explorer;
 			MyInstance = this;
+			try
+			{
+				myWellemexToolBar = explorer.CommandBars.Add(RenroLor.Constants.AppTitle, MsoBarPosition.msoBarTop, false, true);
+				but_encrypt = addButton(but_encrypt_Click);
+				but_invite = addButton(but_invite_Click);
+				but_search = addButton(but_search_Click);
+				addButton(but_help_Click).Caption = RibbonStatus.HelpButton_GetText(null);
+				but_about = addButton(but_about_Click);
+				myWellemexToolBar.Enabled = true;
+				myWellemexToolBar.Visible = true;
+				restoreToolbarPosition();
+				OutlookManager.GetInstance.OnMailSelected += outlookManager_OnMailSelected;
+				updateToolbar(null);
+			}
+			catch (System.Exception ex)
+			{
+				RenroLor.myRenroLor.GetInstance().LogWrite("Toolbar2007:ToolBar2007", ex);
+			}
+		}
+
+		private CommandBarButton addButton(_CommandBarButtonEvents_ClickEventHandler click)
+		{
+			CommandBarButton button = (CommandBarButton)myWellemexToolBar.Controls.Add(Temporary: true);
+			button.Click += click;
+			return button;
+		}
+
+		void outlookManager_OnMailSelected(object sender, EventArgs e)
+		{
+			MailItem mail = sender as MailItem;
+			UpdateToolbar(mail == null ? null : OpenedMailItems.GetInstance().GetOpenedMail(mail));
 		}
 
 		public void Dispose()

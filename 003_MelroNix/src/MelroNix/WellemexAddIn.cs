@@ -70,6 +70,10 @@ namespace MelroNix
 
         private void WellemexAddIn_Shutdown(object sender, EventArgs e)
         {
+            if (toolbar2007 != null)
+            {
+                toolbar2007.SaveToolbarPosition();
+            }
             outlookManager.Dispose();
         }
 
