@@ -65,6 +65,7 @@ namespace MelroNix
 
             ((Outlook.ExplorerEvents_10_Event)explorer).SelectionChange += explorer_SelectionChange;
             inspectors.NewInspector += inspectors_NewInspector;
+            application.ItemSend += MailSend.Application_ItemSend;
             searchApp = SearchEngineApp.Instance;
             searchApp.OnEmailSelected += SearchApp_OnEmailSelected;
             OnRepaintRibbon += (sender, e) => Globals.WellemexAddIn.ribbon.Invalidate();
