@@ -13,9 +13,11 @@ if [ -z "${ENGINE_STANDIN_DIR:-}" ]; then
     mkdir -p "$ENGINE_STANDIN_DIR" && echo 1234 > "$ENGINE_STANDIN_DIR/token"
 fi
 export HOME=$state/home MONO_REGISTRY_PATH=$state/registry MONO_IOMAP=all LANG=C.UTF-8
-mkdir -p "$HOME" "$MONO_REGISTRY_PATH/LocalMachine/software/mywellemex/wellemex"
-echo "<values><value name=\"InstallPath\" type=\"string\">$bin</value></values>" \
-    > "$MONO_REGISTRY_PATH/LocalMachine/software/mywellemex/wellemex/values.xml"
+for key in mywellemex/wellemex mytalkey/talkey; do
+    mkdir -p "$HOME" "$MONO_REGISTRY_PATH/LocalMachine/software/$key"
+    echo "<values><value name=\"InstallPath\" type=\"string\">$bin</value></values>" \
+        > "$MONO_REGISTRY_PATH/LocalMachine/software/$key/values.xml"
+done
 xvfb-run -a mono "$bin/OutlookHost.exe" "$@" || echo "exit code $?"
 echo "--- engine.log"; cat "$ENGINE_STANDIN_DIR/engine.log" 2>/dev/null || true
 rm -rf "$state"

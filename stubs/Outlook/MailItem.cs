@@ -49,7 +49,11 @@ namespace Microsoft.Office.Interop.Outlook
     public class MailItem : _MailItem, ItemEvents_10_Event
     {
         internal const string PR_SECURITY_FLAGS = "http://schemas.microsoft.com/mapi/proptag/0x6E010003";
-        private string filePath;
+        internal const string PR_MESSAGE_FLAGS = "http://schemas.microsoft.com/mapi/proptag/0x0E070003";
+        internal const string PR_SENDER_NAME = "http://schemas.microsoft.com/mapi/proptag/0x0C1A001F";
+        internal const string PR_SENDER_EMAIL_ADDRESS = "http://schemas.microsoft.com/mapi/proptag/0x0C1F001F";
+        private string filePath, senderAddress, senderName;
+        private bool sent;
         private MAPIFolder folder;
         private Account sendUsingAccount;
         private ItemEvents_10_ReplyEventHandler reply;
@@ -64,8 +68,6 @@ namespace Microsoft.Office.Interop.Outlook
             Attachments = new Attachments(this);
             PropertyAccessor = new PropertyAccessor();
             PropertyAccessor.SetProperty(PR_SECURITY_FLAGS, 0);
-            // Outlook gives a new mail empty bodies, never null.
-            Body = HTMLBody = string.Empty;
             ConversationIndex = "01" + DateTime.UtcNow.Ticks.ToString("X10").Substring(0, 10) + Guid.NewGuid().ToString("N").ToUpperInvariant();
             ReceivedTime = DateTime.Now;
         }
@@ -76,7 +78,7 @@ namespace Microsoft.Office.Interop.Outlook
             filePath = path;
             var msg = MimeMessage.Load(path);
             Subject = msg.Subject;
-            HTMLBody = msg.HtmlBody ?? string.Empty;
+            HTMLBody = msg.HtmlBody;
             Body = msg.TextBody ?? System.Text.RegularExpressions.Regex.Replace(msg.HtmlBody ?? "", "<[^>]*>", "");
             var from = msg.From.Mailboxes.FirstOrDefault();
             SenderEmailAddress = from?.Address;
@@ -98,6 +100,7 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         private Store Store { get { return folder.Store; } }
+        internal string FilePath { get { return filePath; } }
         public NameSpace Session { get; }
         public object Parent { get { return folder; } }
         /// <summary>Empty until the mail is saved; then its path in the mailbox, e.g. "Inbox/a.eml".</summary>
@@ -107,11 +110,13 @@ namespace Microsoft.Office.Interop.Outlook
         public string HTMLBody { get; set; }
         public dynamic RTFBody { get { return null; } }
         public OlBodyFormat BodyFormat { get { return string.IsNullOrEmpty(HTMLBody) ? OlBodyFormat.olFormatPlain : OlBodyFormat.olFormatHTML; } }
-        public bool Sent { get; private set; }
+        /// <summary>Also true for a new mail given PR_MESSAGE_FLAGS without MSGFLAG_UNSENT (8)
+        /// before its first save, as a received mail is made.</summary>
+        public bool Sent { get { return sent || (PropertyAccessor.Find(PR_MESSAGE_FLAGS) is int f && (f & 8) == 0); } private set { sent = value; } }
         public bool Saved { get; private set; }
         public DateTime ReceivedTime { get; private set; }
-        public string SenderEmailAddress { get; private set; }
-        public string SenderName { get; private set; }
+        public string SenderEmailAddress { get { return senderAddress ?? PropertyAccessor.Find(PR_SENDER_EMAIL_ADDRESS) as string; } private set { senderAddress = value; } }
+        public string SenderName { get { return senderName ?? PropertyAccessor.Find(PR_SENDER_NAME) as string; } private set { senderName = value; } }
         public string ConversationIndex { get; private set; }
         public Recipients Recipients { get; }
         public Attachments Attachments { get; }
@@ -264,7 +269,7 @@ namespace Microsoft.Office.Interop.Outlook
             msg.Date = ReceivedTime;
             if (!string.IsNullOrEmpty(ConversationIndex))
                 msg.Headers["Thread-Index"] = Convert.ToBase64String(Enumerable.Range(0, ConversationIndex.Length / 2).Select(i => Convert.ToByte(ConversationIndex.Substring(i * 2, 2), 16)).ToArray());
-            var body = new BodyBuilder { TextBody = Body, HtmlBody = string.IsNullOrEmpty(HTMLBody) ? null : HTMLBody };
+            var body = new BodyBuilder { TextBody = Body, HtmlBody = HTMLBody };
             foreach (Attachment a in Attachments) body.Attachments.Add(a.FileName, a.Content);
             msg.Body = body.ToMessageBody();
             return msg;
@@ -394,5 +399,7 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         public void SetProperty(string SchemaName, object Value) { values[SchemaName] = Value; }
+
+        internal object Find(string SchemaName) { return values.TryGetValue(SchemaName, out var value) ? value : null; }
     }
 }

@@ -159,7 +159,10 @@ namespace Microsoft.Office.Interop.Outlook
             get
             {
                 if (mails == null)
-                    mails = Directory.GetFiles(FolderPath, "*.eml").OrderBy(f => f).Select(f => new MailItem(Store.Session, this, f)).ToList();
+                    mails = new List<MailItem>();
+                // Mails delivered into the folder since it was read appear, as new mail does.
+                foreach (string f in Directory.GetFiles(FolderPath, "*.eml").OrderBy(f => f).Where(f => !mails.Any(m => m.FilePath == f)).ToList())
+                    mails.Add(new MailItem(Store.Session, this, f));
                 return mails;
             }
         }

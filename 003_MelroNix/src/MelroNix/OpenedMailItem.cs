@@ -133,7 +133,7 @@ namespace MelroNix
         {
             if (Mail == null)
                 return false;
-            string destroyId = OpenedMailItems.GetInstance().GetDestroyId(this.Mail.EntryID);
+            string destroyId = OpenedMailItems.GetInstance().GetDestroyId(this.GetID);
             if (String.IsNullOrEmpty(destroyId))
                 return false;
             string mailFrom = this.From;

@@ -357,6 +357,7 @@ namespace MelroNix
                         return false;
                     }
                     SharedGlobals.OpenEncryptedMail(opened, true, "EncryptButton_OnAction#195");
+                    return false;
                 }
                 else
                 {
