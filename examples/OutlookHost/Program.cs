@@ -6,7 +6,7 @@
 // Usage: OutlookHost.exe --mailbox DIR --account ADDRESS [--version 16.0.0.4266] [--pin PIN]
 //        [--answer yes|no] ACTION...
 // Actions: ribbon | select ENTRYID | open ENTRYID | compose TO SUBJECT | state CONTROL [WINDOW] |
-//          click CONTROL [WINDOW] | reply | save | autosave | show | close | wait MS
+//          click CONTROL [WINDOW] | reply | save | autosave | send | show | close | wait MS
 //          (WINDOW: explorer, or inspector = the active inspector; the default) |
 //          toolbar [click N | move POSITION LEFT TOP ROW] (Outlook 2007, see Toolbar.cs)
 using System;
@@ -114,6 +114,11 @@ namespace OutlookHost
                 case "autosave":
                     ActiveMail(outlook).AutoSave();
                     Console.WriteLine("  saved: " + ActiveMail(outlook).Saved);
+                    break;
+                case "send":
+                    var sending = ActiveMail(outlook);
+                    sending.Send();
+                    Console.WriteLine(sending.Sent ? "  sent: " + sending.EntryID : "  not sent");
                     break;
                 case "show":
                     var shown = ActiveMail(outlook);

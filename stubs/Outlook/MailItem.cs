@@ -68,6 +68,8 @@ namespace Microsoft.Office.Interop.Outlook
             Attachments = new Attachments(this);
             PropertyAccessor = new PropertyAccessor();
             PropertyAccessor.SetProperty(PR_SECURITY_FLAGS, 0);
+            // Outlook gives a new mail empty bodies, never null.
+            Body = HTMLBody = string.Empty;
             ConversationIndex = "01" + DateTime.UtcNow.Ticks.ToString("X10").Substring(0, 10) + Guid.NewGuid().ToString("N").ToUpperInvariant();
             ReceivedTime = DateTime.Now;
         }
@@ -78,7 +80,7 @@ namespace Microsoft.Office.Interop.Outlook
             filePath = path;
             var msg = MimeMessage.Load(path);
             Subject = msg.Subject;
-            HTMLBody = msg.HtmlBody;
+            HTMLBody = msg.HtmlBody ?? string.Empty;
             Body = msg.TextBody ?? System.Text.RegularExpressions.Regex.Replace(msg.HtmlBody ?? "", "<[^>]*>", "");
             var from = msg.From.Mailboxes.FirstOrDefault();
             SenderEmailAddress = from?.Address;
@@ -269,7 +271,7 @@ namespace Microsoft.Office.Interop.Outlook
             msg.Date = ReceivedTime;
             if (!string.IsNullOrEmpty(ConversationIndex))
                 msg.Headers["Thread-Index"] = Convert.ToBase64String(Enumerable.Range(0, ConversationIndex.Length / 2).Select(i => Convert.ToByte(ConversationIndex.Substring(i * 2, 2), 16)).ToArray());
-            var body = new BodyBuilder { TextBody = Body, HtmlBody = HTMLBody };
+            var body = new BodyBuilder { TextBody = Body, HtmlBody = string.IsNullOrEmpty(HTMLBody) ? null : HTMLBody };
             foreach (Attachment a in Attachments) body.Attachments.Add(a.FileName, a.Content);
             msg.Body = body.ToMessageBody();
             return msg;
