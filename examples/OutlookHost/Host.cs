@@ -70,7 +70,8 @@ namespace OutlookHost
     }
 
     /// <summary>The user at the screen: every 300 ms the modal dialog on top is written down and
-    /// answered: a PIN dialog gets Pin (when set), any other is closed with Yes or No.</summary>
+    /// answered: by Act when it is set and returns true, else a PIN dialog gets Pin (when set) and
+    /// any other is closed with Yes or No.</summary>
     public class User
     {
         private readonly Timer timer = new Timer { Interval = 300 };
@@ -84,6 +85,7 @@ namespace OutlookHost
         public string Pin { get; set; }
         public bool Yes { get; set; }
         public List<string> Dialogs { get; } = new List<string>();
+        public Func<Form, bool> Act { get; set; }
 
         private void Answer()
         {
@@ -94,6 +96,7 @@ namespace OutlookHost
             string dialog = string.Format("{0}: {1}{2}", form.GetType().Name, form.Text, text == null ? "" : " | " + text.GetValue(form));
             Dialogs.Add(dialog);
             Console.WriteLine("  [dialog " + dialog + "]");
+            if (Act != null && Act(form)) return;
             if (form is LanraDor.FormEnterPin && Pin != null)
             {
                 form.Controls.Find("tbPin", true)[0].Text = Pin;
