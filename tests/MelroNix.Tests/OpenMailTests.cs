@@ -84,12 +84,15 @@ namespace MelroNix.Tests
         [Theory]
         [InlineData("open")]
         [InlineData("encrypt click")]
+        [InlineData("encrypt click in its window")]
         [InlineData("container attachment")]
         [InlineData("search hit")]
         public void EachEntryPointShowsTheDecryptedMailAsANewReceivedMail(string entry)
         {
             Outlook.MailItem mail = Deliver();
             OpenedMailItem opened = Running.Run(() => OpenedMailItems.GetInstance().GetOpenedMail(mail));
+            Func<string[]> temp = () => Directory.GetFiles(Constants.GetTempFolder(), "*", SearchOption.AllDirectories);
+            string[] tempBefore = temp();
             Running.Run(() =>
             {
                 switch (entry)
@@ -101,6 +104,13 @@ namespace MelroNix.Tests
                         Running.Outlook.ActiveExplorer().ClearSelection();
                         Running.Outlook.ActiveExplorer().AddToSelection(mail);
                         Assert.True(Running.Host.Click("EncryptButton", Running.Explorer));
+                        break;
+                    case "encrypt click in its window":
+                        // Shown before the add-in followed the mail, so still encrypted.
+                        opened.unregisterMailEvents();
+                        mail.Display();
+                        opened.registerMailEvents();
+                        Assert.True(Running.Host.Click("EncryptButton", Running.Inspector));
                         break;
                     case "container attachment":
                         Assert.False(mail.Attachments[1].Open());
@@ -122,7 +132,7 @@ namespace MelroNix.Tests
             Assert.Equal(1, Running.Outlook.Inspectors.Count);
             Assert.False(opened.IsButtonEncryptPressed);
             Assert.True(opened.IsEncryptedThread());
-            Assert.Empty(Directory.GetFiles(Constants.GetTempFolder(), "*", SearchOption.AllDirectories));
+            Assert.Equal(tempBefore, temp());
 
             OpenedMailItem viewOpened = Running.Run(() => OpenedMailItems.GetInstance().GetOpenedMail(view));
             Assert.True(viewOpened.IsOpenedSecured);

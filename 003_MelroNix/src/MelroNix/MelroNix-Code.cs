@@ -405,7 +405,7 @@ namespace MelroNix
         /// </summary>
         private void inspectors_NewInspector(Outlook.Inspector inspector)
         {
-            ((Outlook.InspectorEvents_10_Event)inspector).Close += Inspector_Close;
+            ((Outlook.InspectorEvents_10_Event)inspector).Close += () => Inspector_Close(inspector);
             Outlook.MailItem mail = inspector.CurrentItem as Outlook.MailItem;
             OpenedMailItem opened = OpenedMailItems.GetInstance().GetOpenedMail(mail);
             if (opened != null && OpenedMailItems.GetInstance().IsDecryptedEntryID(opened.GetID))
@@ -608,15 +608,13 @@ namespace MelroNix
                 myRenroLor.GetInstance().LogWrite("resetToolbar2007#754", ex);
             }
         }
-        private void Inspector_Close()
+        private void Inspector_Close(Outlook.Inspector ins)
         {
             resetToolbar2007();
 
             try
             {
-                // The item removed is the active inspector's current item, not necessarily the one
-                // whose window is closing.
-                Outlook.Inspector  ins = Globals.WellemexAddIn.Application.ActiveInspector();
+                // The closing window's item (the active inspector may be another window).
                 if (ins != null)
                 {
                     Outlook.MailItem  item = ins.CurrentItem as Outlook.MailItem;
