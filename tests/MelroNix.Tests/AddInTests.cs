@@ -242,12 +242,12 @@ namespace MelroNix.Tests
             OutlookManager.GetInstance.OnMailSelected += seen;
             try
             {
-                Running.Run(() => { Running.Outlook.ActiveExplorer().ClearSelection(); Running.Outlook.ActiveExplorer().AddToSelection(Running.Mail("Inbox/secured.eml")); });
-                Assert.Equal("Inbox/secured.eml", reported.EntryID);
+                Running.Run(() => { Running.Outlook.ActiveExplorer().ClearSelection(); Running.Outlook.ActiveExplorer().AddToSelection(Running.Mail("Inbox/plain.eml")); });
+                Assert.Equal("Inbox/plain.eml", reported.EntryID);
                 int selected = reports;
                 Running.Run(() => reported.Display());
                 Assert.True(reports > selected);
-                Running.Run(() => Running.Outlook.ActiveInspector().Close(Outlook.OlInspectorClose.olDiscard));
+                Running.Run(() => reported.GetInspector.Close(Outlook.OlInspectorClose.olDiscard));
             }
             finally
             {
