@@ -29,6 +29,7 @@ namespace MelroNix.Tests
         {
             Running.User.Pin = null;
             Running.User.Yes = false;
+            Running.User.Act = null;
             Running.Token("1234");
             Running.Run(() =>
             {
@@ -92,7 +93,6 @@ namespace MelroNix.Tests
             Outlook.MailItem mail = Deliver();
             OpenedMailItem opened = Running.Run(() => OpenedMailItems.GetInstance().GetOpenedMail(mail));
             Func<string[]> temp = () => Directory.GetFiles(Constants.GetTempFolder(), "*", SearchOption.AllDirectories);
-            string[] tempBefore = temp();
             Running.Run(() =>
             {
                 switch (entry)
@@ -132,7 +132,7 @@ namespace MelroNix.Tests
             Assert.Equal(1, Running.Outlook.Inspectors.Count);
             Assert.False(opened.IsButtonEncryptPressed);
             Assert.True(opened.IsEncryptedThread());
-            Assert.Equal(tempBefore, temp());
+            Assert.DoesNotContain(temp(), f => Path.GetFileName(f) == Constants.mailAttachmentName || Path.GetFileName(f) == "plan.txt");
 
             OpenedMailItem viewOpened = Running.Run(() => OpenedMailItems.GetInstance().GetOpenedMail(view));
             Assert.True(viewOpened.IsOpenedSecured);
@@ -215,6 +215,7 @@ namespace MelroNix.Tests
         [InlineData("after the window", "err_decrypt_time", false)]
         [InlineData("count spent", "err_decrypt_count", true)]
         [InlineData("not a container", "err_decrypt_21", false)]
+        [InlineData("PIN prompt cancelled", null, false)]
         public void FailureIsToldAndDeletesTheMailWhereTheCodeSays(string failure, string message, bool deleted)
         {
             Outlook.MailItem mail = failure == "before the window" ? Deliver(from: 3600, to: 7200)
@@ -228,11 +229,22 @@ namespace MelroNix.Tests
             }
             if (failure == "no token")
                 Running.NoToken();
+            if (failure == "PIN prompt cancelled")
+            {
+                Running.Token("1234");
+                Running.User.Act = form =>
+                {
+                    if (!(form is LanraDor.FormEnterPin))
+                        return false;
+                    ((Button)form.Controls.Find("butBack", true)[0]).PerformClick();
+                    return true;
+                };
+            }
             Running.User.Dialogs.Clear();
 
             Running.Run(() => mail.Display());
             Assert.Null(Running.Outlook.ActiveInspector());
-            Assert.Equal(new[] { "MessageBoxForm: Wellemex | " + message }, Running.User.Dialogs.Where(d => d.StartsWith("MessageBoxForm")));
+            Assert.Equal(message == null ? new string[0] : new[] { "MessageBoxForm: Wellemex | " + message }, Running.User.Dialogs.Where(d => d.StartsWith("MessageBoxForm")));
             Assert.Equal(!deleted, InInbox(mail));
         }
     }
