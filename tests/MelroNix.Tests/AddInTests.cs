@@ -118,6 +118,38 @@ namespace MelroNix.Tests
             Assert.Contains("RunWellemexClient", Running.Log());
         }
 
+        /// <summary>The user's hand on Ctrl+Shift: Xvfb has no keyboard, so the keys are marked held
+        /// in Mono's X11 keyboard state, which Control.ModifierKeys reads.</summary>
+        static void HoldCtrlShift(bool held)
+        {
+            var asm = typeof(Form).Assembly;
+            var any = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance;
+            object driver = asm.GetType("System.Windows.Forms.XplatUI").GetField("driver", any).GetValue(null);
+            object keyboard = asm.GetType("System.Windows.Forms.XplatUIX11").GetField("Keyboard", any).GetValue(driver);
+            byte[] keys = (byte[])keyboard.GetType().GetField("key_state_table", any).GetValue(keyboard);
+            keys[(int)Keys.ShiftKey] = keys[(int)Keys.ControlKey] = (byte)(held ? 0x80 : 0);
+        }
+
+        [Fact]
+        public void AboutWithCtrlShiftShowsTheDiagnosticWindow()
+        {
+            Running.Run(() => Running.Mail("Inbox/plain.eml").Display());
+            Running.User.Dialogs.Clear();
+            int clients = Running.Log().Split('\n').Count(line => line.Contains("RunWellemexClient"));
+            Running.Run(() => HoldCtrlShift(true));
+            try
+            {
+                Assert.True(Running.Run(() => Running.Host.Click("AboutButton", Running.Inspector)));
+            }
+            finally
+            {
+                Running.Run(() => HoldCtrlShift(false));
+                Running.Run(() => Running.Outlook.ActiveInspector().Close(Outlook.OlInspectorClose.olDiscard));
+            }
+            Assert.StartsWith("Diagnostic:", Running.User.Dialogs.Single());
+            Assert.Equal(clients, Running.Log().Split('\n').Count(line => line.Contains("RunWellemexClient")));
+        }
+
         [Fact]
         public void InviteAndSearchAreShownButRefusedByTheLicence()
         {
