@@ -555,12 +555,11 @@ namespace MelroNix.Searching
 										if (DateFrom != DateTime.MinValue)
 										{
 											// Because items come newest first, the first item
-											// older than DateFrom ends all folders. is_searching
-											// is cleared, so the outer loop also stops.
+											// older than DateFrom ends this folder; the next
+											// folder is sorted on its own.
 											if (foundItem.TimeReceived.Date < DateFrom)
 											{
 												// stop searching, because is too early
-												is_searching = false;
 												break;
 											}
 										}
