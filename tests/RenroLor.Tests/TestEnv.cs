@@ -34,7 +34,7 @@ namespace RenroLor.Tests
                 throw new InvalidOperationException("run with dotnet test: its runsettings set the tests' own HOME");
             string registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
             Work = Path.Combine(Path.GetTempPath(), "work");
-            foreach (string dir in new[] { Path.Combine(home, ".local"), Path.Combine(home, ".mono"), registry, Work, Path.Combine(Path.GetTempPath(), "myWellemex") })
+            foreach (string dir in new[] { Path.Combine(home, ".local"), Path.Combine(home, ".mono"), Path.Combine(home, ".config"), registry, Work, Path.Combine(Path.GetTempPath(), "myWellemex") })
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
             Directory.CreateDirectory(Path.Combine(home, ".local", "share", "myWellemex"));
             Directory.CreateDirectory(registry);
