@@ -29,6 +29,9 @@ namespace MelroNix.Tests
 
         static Running()
         {
+            string addinTemp = Path.Combine(Path.GetTempPath(), "myWellemex");
+            if (Directory.Exists(addinTemp))
+                Directory.Delete(addinTemp, true);
             Root = Path.Combine(Path.GetTempPath(), "melronix-tests-" + Guid.NewGuid().ToString("N"));
             Engine = Path.Combine(Root, "engine");
             Directory.CreateDirectory(Engine);
