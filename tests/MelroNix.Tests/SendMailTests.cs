@@ -42,7 +42,7 @@ namespace MelroNix.Tests
             });
             Assert.True(Running.Until(() => opened.IsStatusChecked && opened.HasSenderCert));
             if (encrypt)
-                Assert.True(Running.Run(() => Running.Host.Click("EncryptButton", Running.Inspector)));
+                Assert.True(Running.Run(() => Running.Host.Click("EncryptButton", mail.GetInspector)));
             Assert.Equal(encrypt, opened.IsButtonEncryptPressed);
             return opened;
         }
