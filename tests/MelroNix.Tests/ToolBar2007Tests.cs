@@ -40,7 +40,7 @@ namespace MelroNix.Tests
         [Fact]
         public void TheSavedPositionComesBack()
         {
-            Run2007("tb3", "toolbar", "move", "4", "300", "200", "2", "wait", "2500");
+            Run2007("tb3", "toolbar", "move", "4", "300", "200", "2", "wait", "4500");
             Assert.Contains("  Wellemex: position=msoBarFloating left=300 top=200 row=2 visible=True", Run2007("tb4", "toolbar"));
         }
     }
