@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using MimeKit;
 using MelroNix.Searching;
 using RenroLor;
@@ -18,9 +17,6 @@ namespace MelroNix.Tests
         public OpenMailTests()
         {
             Running.Ensure();
-            // The wait form is 001's, which finds its engine through 001's install key.
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\MyTalkey\Talkey"))
-                key.SetValue("InstallPath", AppDomain.CurrentDomain.BaseDirectory);
             Running.User.Pin = "1234";
             Running.User.Dialogs.Clear();
         }

@@ -5,7 +5,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using MelroNix.Searching;
 using MimeKit;
 using RenroLor;
@@ -33,9 +32,6 @@ namespace MelroNix.Tests
         {
             Running.Ensure();
             Running.Token("1234");
-            // The installer registers 001's install path too (its wait form reads it).
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\MyTalkey\Talkey"))
-                key.SetValue("InstallPath", AppDomain.CurrentDomain.BaseDirectory);
             DateTime now = DateTime.Now;
             Save("Inbox/1.eml", Secured("Secured 1", now.AddDays(-1), Mail("Plans", "bob@example.org", "the needle is in the body")));
             Save("Inbox/2.eml", Secured("Secured 2", now.AddDays(-2), Mail("Report", "bob@example.org", "see attached", ("report.docx", Docx("a needle in the docx")))));
