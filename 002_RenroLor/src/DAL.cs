@@ -36,7 +36,7 @@ namespace RenroLor
 
             if (String.IsNullOrEmpty(databaseFilename))
             {
-                databaseFilename = Path.Combine(Constants.defaultDataFolder + "myTalkey.db");
+                databaseFilename = Path.Combine(Constants.defaultDataFolder + Constants.databaseFilename);
             }
             that = new DAL(databaseFilename);
             return that;

@@ -50,6 +50,31 @@ namespace RenroLor.Tests
             Assert.Null(token.GetPrivateCertificate("carol@example.test"));
         }
 
+        /// <summary>The example imports a backup in its own process, on a new data folder (XDG_DATA_HOME);
+        /// a second process lists the software token's keys there (a new AppDomain: the library's statics
+        /// start anew).</summary>
+        [Fact]
+        public void KeyImportedByTheExampleIsListedInTheNextProcess()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(root, "examples", "RenroLorExample")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            string exe = Directory.GetFiles(Path.Combine(root, "examples", "RenroLorExample", "bin"), "RenroLorExample.exe", SearchOption.AllDirectories).First();
+            string backup = TestEnv.MakeBackup("erin@example.test", TestEnv.Pin), file = TestEnv.NewFile("erin.txt", Content.Take(10).ToArray());
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(TestEnv.Work, "data"));
+            var example = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono",
+                string.Format("\"{0}\" \"{1}\" {2} \"{3}\" \"{4}\"", exe, backup, TestEnv.Pin, file, Path.Combine(TestEnv.Work, "erin"))) { UseShellExecute = false });
+            example.WaitForExit();
+            Assert.Equal(0, example.ExitCode);
+
+            AppDomain next = AppDomain.CreateDomain("next", null, AppDomain.CurrentDomain.SetupInformation);
+            next.DoCallBack(() => AppDomain.CurrentDomain.SetData("listed", Token.ReloadInstance().ExistsPrivateCertificate("erin@example.test")));
+            bool listed = (bool)next.GetData("listed");
+            AppDomain.Unload(next);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+            Assert.True(listed);
+        }
+
         [Fact]
         public void WrongPinListsNoCertificate()
         {
