@@ -7,6 +7,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using RenroLor;
@@ -34,8 +35,17 @@ namespace RenroLorExample
             Console.WriteLine("token: {0}", Token.IsSw() ? "software" : "hardware");
 
             // The hardware token takes the key and certificate themselves: the PFX in the backup.
-            X509Certificate2Item key = hw ? new X509Certificate2Item(new X509Certificate2(Convert.FromBase64String(
-                CertificateManager.GetInstance().LoadBackupCertFromFile(backup).Data), pin, X509KeyStorageFlags.Exportable)) : null;
+            X509Certificate2Item key;
+            try
+            {
+                key = hw ? new X509Certificate2Item(new X509Certificate2(Convert.FromBase64String(
+                    CertificateManager.GetInstance().LoadBackupCertFromFile(backup).Data), pin, X509KeyStorageFlags.Exportable)) : null;
+            }
+            catch (CryptographicException e)
+            {
+                Console.WriteLine("no certificate (wrong PIN?): {0}", e.Message);
+                return 2;
+            }
             TokenError imported = token.ImportPrivateCertificate(key, pin, backup);
             Console.WriteLine("import {0}: {1}", backup, imported);
             token.SetTokenPassword(pin);
@@ -43,8 +53,9 @@ namespace RenroLorExample
             X509Certificate2List certs = token.GetAllPrivateCertificates();
             foreach (X509Certificate2Item cert in certs)
                 Console.WriteLine("certificate: {0} serial {1} valid to {2:yyyy-MM-dd}", cert.Email, cert.SerialNumber, cert.NotAfter);
-            // The hardware token lists only certificates issued by the product's root CA.
-            if (hw && certs.Count == 0 && imported == TokenError.OK)
+            // The hardware token lists only certificates issued by the product's root CA; a key that
+            // is already on the token (an earlier run) is used as it is.
+            if (hw && certs.Count == 0 && (imported == TokenError.OK || imported == TokenError.KEY_ALREADY_EXISTS))
                 certs = new X509Certificate2List { key };
             if (certs.Count == 0)
             {
