@@ -23,7 +23,8 @@ namespace OutlookHost
         public object Context { get; }
     }
 
-    /// <summary>Office's ribbon (as IRibbonUI): Invalidate makes it ask every callback again.</summary>
+    /// <summary>Office's ribbon (as IRibbonUI): Invalidate only counts its calls; the host asks the callbacks
+    /// when a control's state is printed (the state action).</summary>
     public class RibbonUI
     {
         public int Invalidations { get; private set; }

@@ -149,7 +149,9 @@ namespace Microsoft.Office.Interop.Outlook
 
         internal void RaisePropertyChange(string name) { PropertyChange?.Invoke(name); }
 
-        /// <summary>Opens the mail in an inspector: ReadComplete, then Open; either may cancel.</summary>
+        /// <summary>Opens the mail in an inspector as Outlook does: ReadComplete (may cancel), the new
+        /// inspector (NewInspector), then Open, whose cancel takes the window away again. The window is
+        /// shown once Open is done: closing it before raises no Close.</summary>
         public void Display(object Modal = null)
         {
             var inspectors = Session.Application.Inspectors;
@@ -161,9 +163,11 @@ namespace Microsoft.Office.Interop.Outlook
             bool cancel = false;
             ReadComplete?.Invoke(ref cancel);
             if (cancel) return;
+            Inspector opening = GetInspector;
+            inspectors.Add(opening);
             Open?.Invoke(ref cancel);
-            if (cancel) return;
-            inspectors.Add(GetInspector);
+            opening.Shown = !cancel;
+            if (cancel) opening.Close(OlInspectorClose.olDiscard);
         }
 
         /// <summary>Write may cancel; an unsaved mail gets a new file in its folder.</summary>

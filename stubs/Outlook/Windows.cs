@@ -75,15 +75,16 @@ namespace Microsoft.Office.Interop.Outlook
         internal Inspector(MailItem item) { this.item = item; }
 
         public dynamic CurrentItem { get { return item; } }
+        internal bool Shown;
 
         public void Display(object Modal = null) { item.Display(); }
 
-        /// <summary>Raises Close while the window is still open, then removes it; olSave and
-        /// olPromptForSave save an unsent mail first.</summary>
+        /// <summary>Raises Close while the window is still open (once shown), then removes it; olSave
+        /// and olPromptForSave save an unsent mail first.</summary>
         public void Close(OlInspectorClose SaveMode)
         {
             if (SaveMode != OlInspectorClose.olDiscard && !item.Sent) item.Save();
-            close?.Invoke();
+            if (Shown) close?.Invoke();
             item.Session.Application.Inspectors.Remove(this);
             item.inspector = null;
         }

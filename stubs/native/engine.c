@@ -31,7 +31,7 @@ typedef int BOOL;
 #define MAX_ATTEMPTS 3
 #define MAGIC "ENGINE-STANDIN-CONTAINER\n"
 
-enum { EXC_TOKEN_IS_NOT_CONNECTED = 1, EXC_KEY_NOT_FOUND = 2, EXC_UNKNOWN = 10, EXC_DECRYPT_21 = 21,
+enum { EXC_TOKEN_IS_NOT_CONNECTED = 1, EXC_KEY_NOT_FOUND = 2, EXC_KEY_NOT_OPENED = 3, EXC_UNKNOWN = 10, EXC_DECRYPT_21 = 21,
        EXC_TIME_KEY_EXPIRED = 23, EXC_COUNT_KEY_EXPIRED = 24, EXC_TIME_KEY_NOT_YET = 231,
        BAD_PIN = 160, TOKEN_BLOCKED = 164 };
 
@@ -326,6 +326,7 @@ int FileDecrypt(const char *fileName, int *noReply, int *closeWindow, char *dest
     verifySignatureMsg[0] = 0;
 #endif
     if (!TokenConnected()) return EXC_TOKEN_IS_NOT_CONNECTED;
+    if (!IsUserLogged(NULL)) return EXC_KEY_NOT_OPENED;
     char *buf = read_container(fileName, &len, &h, &offset);
     if (offset < 0) { free(buf); return EXC_DECRYPT_21; }
     *noReply = h.noreply;
@@ -345,7 +346,8 @@ char *BufferDecrypt(const char *buffer, int bufferSize, int *error, int *resultS
     long offset = buffer ? parse(buffer, bufferSize, &h) : -1;
     destroyableId[0] = 0;
     *resultSize = 0;
-    *error = !TokenConnected() ? EXC_TOKEN_IS_NOT_CONNECTED : offset < 0 ? EXC_DECRYPT_21 : open_container(&h);
+    *error = !TokenConnected() ? EXC_TOKEN_IS_NOT_CONNECTED : !IsUserLogged(NULL) ? EXC_KEY_NOT_OPENED
+           : offset < 0 ? EXC_DECRYPT_21 : open_container(&h);
     if (*error) return NULL;
     strcpy(destroyableId, h.destroy);
     *resultSize = bufferSize - (int)offset;

@@ -94,6 +94,7 @@ namespace LanraDor.Tests
             myTalkeyLib lib = myTalkeyLib.GetInstance();
             Assert.Equal(0, lib.FileEncrypt(file, "a@b.cz", 0, 0, 1, 30, 1, "d-1", null, null, 0));
             Assert.True(lib.IsNoReply(file));
+            Assert.Equal(0, lib.TokenLogin("1234"));
             Assert.Equal(0, lib.FileDecrypt(file, out bool noReply, out int close, out string id, out int from, out int to, false));
             Assert.Equal("secret", File.ReadAllText(file));
             Assert.True(noReply);

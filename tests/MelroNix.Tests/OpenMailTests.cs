@@ -137,6 +137,17 @@ namespace MelroNix.Tests
             Assert.False(OpenedMailItems.GetInstance().IsDecryptedEntryID(viewOpened.GetID));
         }
 
+        /// <summary>Outlook's order on opening: the new inspector, where the add-in attaches to a mail it
+        /// did not follow yet, then the mail's Open.</summary>
+        [Fact]
+        public void AMailOpenedInTheHostWithoutFollowingItFirstShowsDecrypted()
+        {
+            string id = Deliver().EntryID;
+            string output = Running.HostProcess(Path.Combine(Running.Root, "outlook"), Path.Combine(Running.Root, "open-tmp"),
+                "--pin", "1234", "select", id, "open", id, "show");
+            Assert.Contains("body: The decrypted text.", output);
+        }
+
         [Fact]
         public void DestroyDestroysTheMailAtTheEngineAndDeletesIt()
         {
@@ -212,6 +223,7 @@ namespace MelroNix.Tests
         [InlineData("count spent", "err_decrypt_count", true)]
         [InlineData("not a container", "err_decrypt_21", false)]
         [InlineData("PIN prompt cancelled", null, false)]
+        [InlineData("PIN window closed", "err_decrypt_21 (#3)", false)]
         public void FailureIsToldAndDeletesTheMailWhereTheCodeSays(string failure, string message, bool deleted)
         {
             Outlook.MailItem mail = failure == "before the window" ? Deliver(from: 3600, to: 7200)
@@ -225,14 +237,15 @@ namespace MelroNix.Tests
             }
             if (failure == "no token")
                 Running.NoToken();
-            if (failure == "PIN prompt cancelled")
+            if (failure.StartsWith("PIN"))
             {
                 Running.Token("1234");
                 Running.User.Act = form =>
                 {
                     if (!(form is LanraDor.FormEnterPin))
                         return false;
-                    ((Button)form.Controls.Find("butBack", true)[0]).PerformClick();
+                    if (failure == "PIN window closed") form.Close();
+                    else ((Button)form.Controls.Find("butBack", true)[0]).PerformClick();
                     return true;
                 };
             }

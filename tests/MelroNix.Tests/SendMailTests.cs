@@ -79,6 +79,7 @@ namespace MelroNix.Tests
             string file = Path.Combine(Running.Root, "sent.mtm");
             using (var stream = File.Create(file))
                 container.Content.DecodeTo(stream);
+            myRenroLor.GetInstance().TokenLogin("1234");
             Assert.Equal(0, myRenroLor.GetInstance().FileDecrypt(file, out bool noReply, out int closeWindow,
                 out string destroyId, out int decryptFrom, out int decryptTo, out string signature, false));
             Assert.True(noReply);
