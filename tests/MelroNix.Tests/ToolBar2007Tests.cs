@@ -28,19 +28,23 @@ namespace MelroNix.Tests
             Assert.Contains("  5: caption=", output);
         }
 
+        /// <summary>With the licence refused, Invite and Search are disabled as on the ribbon.</summary>
         [Fact]
-        public void AClickRunsTheRibbonButtonsAction()
+        public void EachButtonGetsItsStateAndADisabledOneCannotBeClicked()
         {
             string before = Running.Log();
-            string output = Run2007("tb2", "toolbar", "click", "5", "toolbar", "click", "3");
+            string output = Run2007("tb2", "select", "Inbox/plain.eml", "toolbar", "toolbar", "click", "2", "toolbar", "click", "5");
+            Assert.Contains("  2: caption=\"Invite to GDPR\" enabled=False", output);
+            Assert.Contains("  3: caption=\"Advanced search\" enabled=False", output);
+            Assert.Contains("  5: caption=\"Wellemex\" enabled=True", output);
+            Assert.DoesNotContain("RunWellemexInvite", Running.Log().Substring(before.Length));
             Assert.Contains("RunWellemexClient", Running.Log().Substring(before.Length));
-            Assert.Contains("No permission for this function!", output);
         }
 
         [Fact]
         public void TheSavedPositionComesBack()
         {
-            Run2007("tb3", "toolbar", "move", "4", "300", "200", "2", "wait", "4500");
+            Run2007("tb3", "toolbar", "move", "4", "300", "200", "2");
             Assert.Contains("  Wellemex: position=msoBarFloating left=300 top=200 row=2 visible=True", Run2007("tb4", "toolbar"));
         }
     }

@@ -29,6 +29,13 @@ namespace MelroNix
 
 			private static Dictionary<string, IPictureDisp> cached_images;
 
+			/// <summary>Mono has no COM pictures (AxHost throws there): the button then keeps none.</summary>
+			private static IPictureDisp toPictureDisp(Image image)
+			{
+				try { return (IPictureDisp)GetIPictureDispFromPicture(image); }
+				catch (NotImplementedException) { return null; }
+			}
+
 			public static IPictureDisp GetImage(Image image)
 			{
 				if (cached_images == null)
@@ -44,7 +51,7 @@ namespace MelroNix
 					return cached_images[key];
 				}
 
-				IPictureDisp item = (IPictureDisp)GetIPictureDispFromPicture(image);
+				IPictureDisp item = toPictureDisp(image);
 				if (!String.IsNullOrEmpty(key))
 				{
 					cached_images.Add(key, item);
@@ -93,7 +100,7 @@ namespace MelroNix
 						new_image.SetPixel(x, y, c);
 					}
 				}
-				IPictureDisp item = (IPictureDisp)GetIPictureDispFromPicture(new_image);
+				IPictureDisp item = toPictureDisp(new_image);
 				if (!String.IsNullOrEmpty(key))
 				{
 					cached_masks.Add(key, item);

@@ -72,6 +72,7 @@ namespace MelroNix
         {
             if (toolbar2007 != null)
             {
+                toolbar2007.SaveNowPosition();
                 toolbar2007.SaveToolbarPosition();
             }
             outlookManager.Dispose();
