@@ -108,7 +108,9 @@ namespace MelroNix.Tests
         {
             Exception e = Assert.ThrowsAny<Exception>(() => Running.Run(() => Running.Host.Click("HelpdeskButton", Running.Explorer)));
             while (e.InnerException != null) e = e.InnerException;
-            Assert.IsType<Win32Exception>(e);
+            var shell = Assert.Throws<Win32Exception>(() => System.Diagnostics.Process.Start("http://help.vendor.example"));
+            Assert.Equal(shell.Message, Assert.IsType<Win32Exception>(e).Message);
+            Assert.Contains("LibGui.OpenWebPage", e.StackTrace);
         }
 
         [Fact]
