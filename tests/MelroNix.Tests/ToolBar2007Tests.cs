@@ -37,8 +37,9 @@ namespace MelroNix.Tests
             Assert.Contains("  2: caption=\"Invite to GDPR\" enabled=False", output);
             Assert.Contains("  3: caption=\"Advanced search\" enabled=False", output);
             Assert.Contains("  5: caption=\"Wellemex\" enabled=True", output);
-            Assert.DoesNotContain("RunWellemexInvite", Running.Log().Substring(before.Length));
-            Assert.Contains("RunWellemexClient", Running.Log().Substring(before.Length));
+            string log = Running.Log().Substring(before.Length);
+            Assert.DoesNotContain("RunWellemexInvite", log);
+            Assert.Contains("RunWellemexClient", log);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
@@ -45,6 +46,15 @@ namespace RenroLor.Tests
 
         /// <summary>Called by each test class's constructor; the static constructor does the work once.</summary>
         public static void Init() { }
+
+        /// <summary>The program that the solution's build put under the repository's folder (e.g. stubs/CaServer).</summary>
+        public static string BuiltExe(string folder, string name)
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(root, folder)))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            return Directory.GetFiles(Path.Combine(root, folder, "bin"), name, SearchOption.AllDirectories).First();
+        }
 
         public static string NewFile(string name, byte[] content)
         {

@@ -56,10 +56,7 @@ namespace RenroLor.Tests
         [Fact]
         public void KeyImportedByTheExampleIsListedInTheNextProcess()
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "examples", "RenroLorExample")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            string exe = Directory.GetFiles(Path.Combine(root, "examples", "RenroLorExample", "bin"), "RenroLorExample.exe", SearchOption.AllDirectories).First();
+            string exe = TestEnv.BuiltExe("examples/RenroLorExample", "RenroLorExample.exe");
             string backup = TestEnv.MakeBackup("erin@example.test", TestEnv.Pin), file = TestEnv.NewFile("erin.txt", Content.Take(10).ToArray());
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(TestEnv.Work, "data"));
             var example = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono",

@@ -27,10 +27,7 @@ namespace RenroLor.Tests
         {
             TestEnv.Init();
             Directory.CreateDirectory(Backups);
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "stubs", "CaServer")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            string exe = Directory.GetFiles(Path.Combine(root, "stubs", "CaServer", "bin"), "CaServer.exe", SearchOption.AllDirectories).First();
+            string exe = TestEnv.BuiltExe("stubs/CaServer", "CaServer.exe");
             server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" \"" + Data + "\" --hosts")
             { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
             Assert.StartsWith("listening", server.StandardOutput.ReadLine() ?? "CaServer did not start");
