@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceProcess;
+using Mono.Security.Authenticode;
 using Timer = System.Timers.Timer;
 
 namespace DalvoVio {
@@ -78,9 +79,10 @@ namespace DalvoVio {
                             for (var i = 2; i < cmd.Length; i++) {
                                 args = args + cmd[i] + " ";
                             }
-                            // Vor dem Start den EXE-Authenticode prüfen
+                            // Vor dem Start den EXE-Authenticode prüfen (Signatur über die Datei, Kette, CN des Signierers)
                             var cert = new X509Certificate2(X509Certificate.CreateFromSignedFile(exec));
-                            if (!cert.Verify() || !cert.Subject.ToLower().Contains("cn=mytalkey")) {
+                            if (new AuthenticodeDeformatter(exec).Reason != 0 || !cert.Verify() ||
+                                cert.GetNameInfo(X509NameType.SimpleName, false).ToLower() != "mytalkey") {
                                 WriteEventLog(string.Format("Invalid exe certificate: {0}", cert.Subject), EventLogEntryType.Error);
                                 continue;
                             }

@@ -7,8 +7,9 @@ using System.Threading;
 using Xunit;
 
 namespace DalvoVio.Tests {
-    // Makes, once, a test root that cert-sync trusts in the test's own HOME, and three copies of a small
-    // program: signed by "CN=mytalkey Test Signer", signed by "CN=Other Signer", and unsigned.
+    // Makes, once, a test root that cert-sync trusts in the test's own HOME, and copies of a small program:
+    // signed by "CN=myTalkey", by "CN=mytalkey Test Signer", by "CN=Other Signer", unsigned, and the first one
+    // altered after signing.
     public class SignedPrograms {
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "dalvovio-tests-" + Guid.NewGuid().ToString("N"));
         public string EventLogDir => Path.Combine(Dir, "evlog");
@@ -27,9 +28,13 @@ namespace DalvoVio.Tests {
             Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout root.key -out root.crt -days 30 -subj \"/CN=Test Root CA\" " +
                 "-addext basicConstraints=critical,CA:TRUE -addext keyUsage=critical,keyCertSign,cRLSign");
             File.WriteAllText("ext.cnf", "basicConstraints=CA:FALSE\nkeyUsage=critical,digitalSignature\nextendedKeyUsage=codeSigning\n");
-            Sign("good", "/CN=mytalkey Test Signer/O=Test");
+            Sign("good", "/CN=myTalkey/O=Test");
+            Sign("lookalike", "/CN=mytalkey Test Signer/O=Test");
             Sign("other", "/CN=Other Signer/O=Test");
             File.Copy("hello.exe", "unsigned.exe");
+            var altered = File.ReadAllBytes("good.exe");
+            altered[System.Text.Encoding.ASCII.GetString(altered).IndexOf("DOS mode")] = (byte)'d';
+            File.WriteAllBytes("altered.exe", altered);
             Run("cert-sync", "--quiet --user root.crt");
         }
 
@@ -108,7 +113,9 @@ namespace DalvoVio.Tests {
 
         [Theory]
         [InlineData("other")]
+        [InlineData("lookalike")]
         [InlineData("unsigned")]
+        [InlineData("altered")]
         public void ProgramNotSignedByTheVendorIsNotStarted(string program) {
             var marker = Path.Combine(env.Dir, program + ".ran");
             File.WriteAllText(env.Script, $"RI {Path.Combine(env.Dir, program + ".exe")} {marker}\n");
