@@ -203,7 +203,7 @@ namespace RenroLor
                 // Open the store of personal certificates.
                 X509Store store = new X509Store(storeName, StoreLocation.CurrentUser);
                 store.Open(OpenFlags.ReadWrite);
-                store.Certificates.Remove(cert);
+                store.Remove(cert);
                 store.Close();
                 return true;
             }

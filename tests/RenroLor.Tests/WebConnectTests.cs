@@ -99,6 +99,10 @@ namespace RenroLor.Tests
             store.Close();
             Assert.Equal(pfx.SerialNumber, Assert.Single(found.Cast<X509Certificate2>()).GetSerialNumberString().TrimStart('0').ToLower());
             Assert.True(File.Exists(Path.Combine(ca.Backups, "myWellemex_" + pfx.SerialNumber)));
+            Assert.True(CertificateStoreCapi.GetInstance().RemovePrivateCertificate(found[0]));
+            store.Open(OpenFlags.ReadOnly);
+            Assert.Empty(store.Certificates.Find(X509FindType.FindBySubjectName, "trial@ca.test", false));
+            store.Close();
         }
 
         [Fact]
