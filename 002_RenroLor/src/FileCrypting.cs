@@ -607,7 +607,7 @@ namespace RenroLor
                 Log.Write("decryptStreamed#330", LogErrorLevel.CriticalError, e);
                 try
                 {
-                    System.IO.File.Delete(origName);
+                    if( fileForWrite != null ) System.IO.File.Delete(origName);
                 }
                 catch
                 {

@@ -91,6 +91,10 @@ namespace RenroLor.Tests
             Assert.Equal(file + ".mtk", encrypting.GetEncryptedFileName);
             Assert.False(File.Exists(file));
             Assert.True(FileCrypting.IsTalkey(file + ".mtk"));
+            // with no key for it, decryption fails and leaves a file of the same name alone
+            File.WriteAllText(file, "other");
+            Assert.Throws<TalkeyException>(() => new FileCrypting(file + ".mtk", new X509Certificate2List()).Decrypt());
+            Assert.Equal("other", File.ReadAllText(file));
 
             var decrypting = new FileCrypting(file + ".mtk", certs);
             Assert.True(decrypting.IsTalkeyDocument());
