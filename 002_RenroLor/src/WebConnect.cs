@@ -57,12 +57,13 @@ namespace RenroLor
             // Must be set before the request stream is opened; it counts bytes, not characters, so
             // non-ASCII input makes it longer than the string.
             httpWReq.ContentLength = postDataBytes.Length;
-            Stream postStream = httpWReq.GetRequestStream ();
-            postStream.Write(postDataBytes, 0, postDataBytes.Length);
-            postStream.Close ();
 
             try
             {
+                Stream postStream = httpWReq.GetRequestStream ();
+                postStream.Write(postDataBytes, 0, postDataBytes.Length);
+                postStream.Close ();
+
                 var response = (HttpWebResponse)httpWReq.GetResponse();
                 using (response)
                 {

@@ -53,6 +53,17 @@ namespace RenroLor.Tests
         }
     }
 
+    /// <summary>Runs when the stand-in is not started (its class fixture starts it for its own class only).</summary>
+    public class WebConnectWithoutServerTests
+    {
+        [Fact]
+        public void CallsGetNothingWhenTheServerCannotBeReached()
+        {
+            TestEnv.Init();
+            Assert.Null(WebConnect.GetInfo());
+        }
+    }
+
     public class WebConnectTests : IClassFixture<CaStandIn>
     {
         private readonly CaStandIn ca;
