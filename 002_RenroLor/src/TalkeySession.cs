@@ -39,7 +39,7 @@ namespace RenroLor
 
             int result = 0;
             SessionListErrors lst = null;
-            for (int i = 0; i < MAX_REPEATS; i++)
+            for (int i = 0; i < MAX_REPEATS && session != null; i++)
             {
                 result = session.InitPIN(pin);
                 // Error code label is shared with Logout, so logged failures from both read the
@@ -83,7 +83,7 @@ namespace RenroLor
 
             int result = 0;
             SessionListErrors lst = null;
-            for (int i = 0; i < MAX_REPEATS; i++)
+            for (int i = 0; i < MAX_REPEATS && session != null; i++)
             {
                 result = session.Login(loginType, pin);
                 switch (checkSessionError(result, i, "Login#65", ref lst))
@@ -101,7 +101,7 @@ namespace RenroLor
 
             int result = 0;
             SessionListErrors lst = null;
-            for (int i = 0; i < MAX_REPEATS; i++)
+            for (int i = 0; i < MAX_REPEATS && session != null; i++)
             {
                 result = session.Logout();
                 switch (checkSessionError(result, i, "Logout#111", ref lst))
@@ -121,7 +121,7 @@ namespace RenroLor
             byte[] retValue = null;
             int error = 0;
             SessionListErrors lst = null;
-            for (int i = 0; i < MAX_REPEATS; i++)
+            for (int i = 0; i < MAX_REPEATS && session != null; i++)
             {
                 error = session.SignInit(mech, key);
                 switch (checkSessionError(error, i, "Sign#179", ref lst))
@@ -155,7 +155,7 @@ namespace RenroLor
 
             int result = -1;
             SessionListErrors lst = null;
-            for (int i = 0; i < MAX_REPEATS; i++)
+            for (int i = 0; i < MAX_REPEATS && session != null; i++)
             {
                 result = session.VerifyInit(mech, key);
                 switch (checkSessionError(result, i, "Verify#227", ref lst))
@@ -168,7 +168,7 @@ namespace RenroLor
             if (result == 0)
             {
                 lst = null;
-                for (int i = 0; i < MAX_REPEATS; i++)
+                for (int i = 0; i < MAX_REPEATS && session != null; i++)
                 {
                     result = session.Verify(data, signature);
                     switch (checkSessionError(result, i, "Verify#255", ref lst))
@@ -198,7 +198,7 @@ namespace RenroLor
             int error = -1;
             bool inited = false;
             SessionListErrors lst = null;
-            for (int i = 0; i < MAX_REPEATS; i++)
+            for (int i = 0; i < MAX_REPEATS && session != null; i++)
             {
                 error = session.EncryptInit(mech, key);
                 switch (checkSessionError(error, i, "Encrypt#281", ref lst))
@@ -232,7 +232,7 @@ namespace RenroLor
             int error = -1;
             bool inited = false;
             SessionListErrors lst = null;
-            for (int i = 0; i < MAX_REPEATS; i++)
+            for (int i = 0; i < MAX_REPEATS && session != null; i++)
             {
                 error = session.DecryptInit(mech, key);
                 switch (checkSessionError(error, i, "Decrypt#347", ref lst))
@@ -344,7 +344,7 @@ namespace RenroLor
             Login(type, oldPin);
             int result = 0;
             SessionListErrors lst = null;
-            for (int i = 0; i < MAX_REPEATS; i++)
+            for (int i = 0; i < MAX_REPEATS && session != null; i++)
             {
                 result = session.SetPIN(oldPin, newPin);
                 switch (checkSessionError(result, i, "SetPin#65", ref lst))

@@ -222,5 +222,18 @@ namespace RenroLor.Tests
             Assert.Equal(-1, token.TokenLogin(Pin));
             Assert.False(token.IsUserLogged());
         }
+
+        [Fact]
+        public void ASessionThatCannotBeReopenedForTheRemovedTokenGivesAnErrorCode()
+        {
+            Cryptware.NCryptoki.Slot slot = new Cryptware.NCryptoki.Cryptoki("aetpkss1.dll").ActiveSlots[0];
+            var session = new TalkeySession(slot, token);
+            Assert.Equal(0, session.Login(1, Lib.StringToByte(Pin)));
+            slot.CloseAllSessions();
+            foreach (string folder in Directory.GetDirectories(Path.Combine(dir, "tokens")))
+                Directory.Delete(folder, true);
+            for (int i = 0; i < 300 && token.IsConnected; i++) Thread.Sleep(100);
+            Assert.Equal(0xB3, session.Logout());  // CKR_SESSION_HANDLE_INVALID
+        }
     }
 }
