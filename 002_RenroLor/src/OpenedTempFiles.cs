@@ -42,9 +42,9 @@ namespace RenroLor
                 // deletion, and the lock test is marked done up front.
                 if (pid <= 0) { use_pid_test = false; testedForLock = true; }
                 if (data.Contains(LOCK_TEST)) testedForLock = true;
-                // The flags only ever switch on here; with an empty data string a positive PID
+                // A saved lock test brings back its PID flag; with an empty data string a positive PID
                 // starts as "use PID test, lock not yet tested".
-                if (data.Contains(PID_TEST)) use_pid_test = true;
+                if (data.Contains(LOCK_TEST)) use_pid_test = data.Contains(PID_TEST);
             }
             /// <summary>
             /// Runs the lock test once. A locked file turns the PID test off; an unlocked file or a
