@@ -63,7 +63,7 @@ namespace RenroLor
             string logEntry = String.Format("{0} {1} [version {2}] [{3}]\r\n{4}",
                 DateTime.Now.ToShortDateString(),
                 DateTime.Now.ToShortTimeString(),
-                "Updater.CurrentVersion()",
+                Constants.getProjectVersion(),
                 getProcessInfo(),
                 entry);
             string logEntryL = logEntry;
@@ -156,10 +156,11 @@ namespace RenroLor
         {
             try
             {
-                StreamWriter outStream = new StreamWriter(Constants.defaultDataFolder + fileName, true);
-                outStream.WriteLine(entry);
-                outStream.WriteLine();
-                outStream.Close();
+                using (StreamWriter outStream = new StreamWriter(Constants.defaultDataFolder + fileName, true))
+                {
+                    outStream.WriteLine(entry);
+                    outStream.WriteLine();
+                }
             }
             catch
             {
