@@ -25,7 +25,9 @@ namespace RenroLor
         }
         public void Dispose()
         {
-            sqliteConnection.Close();
+            if (sqliteConnection != null) sqliteConnection.Close();
+            sqliteConnection = null;
+            that = null;
         }
 
         public static DAL GetInstance(string databaseFilename = null)
