@@ -1033,9 +1033,7 @@ namespace RenroLor
             {
                 var serializer = new System.Xml.Serialization.XmlSerializer(this.GetType());
                 serializer.Serialize(ms, this);
-                // GetBuffer returns the whole internal buffer, which may be longer than the data
-                // written, so the result can end in zero padding.
-                bytes = ms.GetBuffer();
+                bytes = ms.ToArray();
             }
             if( use_base64_encoding )
             {
