@@ -59,7 +59,7 @@ namespace RenroLor
             pkcs12Store.Save(pkcs12Filename, pfxPassword);
             CreateXmlBackup(xmlBackupFileName, pkcs12Store, emailAddress, pfxPassword);
 
-            System.Security.Cryptography.X509Certificates.X509Certificate2 cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(pkcs12Store.Serialize(), Constants.PfxPwd(), X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+            System.Security.Cryptography.X509Certificates.X509Certificate2 cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(pkcs12Store.Serialize(), Constants.PfxPwd(), X509KeyStorageFlags.Exportable | (trial ? X509KeyStorageFlags.PersistKeySet : X509KeyStorageFlags.DefaultKeySet));
             if (!trial)
             {
                 X509Certificate2Item x509CertItem = new X509Certificate2Item(cert);
