@@ -19,7 +19,8 @@ namespace MelroNix.Tests
     /// <summary>
     /// A mailbox of the search's own, made once: Inbox (containers with the word in the body, in a
     /// docx and in a pdf, a plain mail, a container with advanced settings), Archive/Old (an old
-    /// container with the word in its subject) and Formats (one attachment of each format). While
+    /// container with the word in its subject), Archive itself (a container with an .xls in capitals) and
+    /// Formats (one attachment of each format). While
     /// the search tests run, Outlook's session (and Redemption's logon) is this mailbox's.
     /// </summary>
     public class SearchMailbox : IDisposable
@@ -39,6 +40,7 @@ namespace MelroNix.Tests
             Save("Inbox/4.eml", Dated(Mail("Lunch", "bob@example.org", "a plain needle here"), now.AddDays(-4)));
             Save("Inbox/5.eml", Secured("Counted", now.AddDays(-5), Mail("Limited", "bob@example.org", "needle"), count: 3));
             Save("Archive/Old/6.eml", Secured("needle archived", now.AddDays(-400), Mail("Old", "bob@example.org", "nothing")));
+            Save("Archive/7.eml", Secured("Filed", now.AddDays(-6), Mail("Filed", "bob@example.org", "nothing", ("filed.xls", Xls("Big Needle")))));
 
             var notes = new MimePart("text", "plain") { FileName = "notes.txt", Content = new MimeContent(new MemoryStream(System.Text.Encoding.ASCII.GetBytes("notes: needle"))), ContentTransferEncoding = ContentEncoding.QuotedPrintable };
             var inner = Mail("Notes", "bob@example.org", "see attached");
@@ -273,6 +275,8 @@ namespace MelroNix.Tests
             Assert.Equal(hits.Count, hits.Select(h => h.EmailEntryId).Distinct().Count());
             Assert.Contains("Secured 1", Subjects(hits));
             Assert.Contains("F name", Subjects(hits));
+            // A folder that has subfolders is searched too.
+            Assert.Contains("Filed", Subjects(hits));
         }
 
         [Fact]

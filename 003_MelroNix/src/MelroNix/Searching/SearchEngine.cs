@@ -206,8 +206,8 @@ namespace MelroNix.Searching
 		}
 
 		/// <summary>
-		/// Collects only leaf folders, meaning folders with no subfolders, into all_folders. A
-		/// folder whose enumeration throws is logged and its subtree is skipped.
+		/// Collects the folder and every folder below it, parents before their subfolders, into
+		/// all_folders. A folder whose enumeration throws is logged and its subtree is skipped.
 		/// </summary>
 		private void GetFolders(Folder folder)
 		{
@@ -219,6 +219,7 @@ namespace MelroNix.Searching
 				}
 				else
 				{
+					all_folders.Add(folder);
 					foreach (Folder f in folder.Folders)
 					{
 						GetFolders(f);
