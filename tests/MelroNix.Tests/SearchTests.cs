@@ -288,6 +288,13 @@ namespace MelroNix.Tests
             Assert.Equal(new[] { "Secured 1" }, Subjects(Search("body needle", mode(1))));
             Assert.Empty(Search("zebra body", mode(1)));
             Assert.Equal(new[] { "Secured 1" }, Subjects(Search("zebra body", mode(2))));
+            // Case-sensitive (an engine setting): an office attachment's text keeps its capitals.
+            ((SearchEngine)typeof(FormSearch).GetField("se", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).SetSearch_CaseSensitive = true;
+            Assert.Equal(new[] { "Filed" }, Subjects(Search("Big Needle", () =>
+            {
+                box.Outlook.Session.PickedFolder = box.Folder("Archive");
+                Find<ComboBox>("cbSearchFolder").SelectedIndex = 1;
+            })));
         }
 
         [Fact]

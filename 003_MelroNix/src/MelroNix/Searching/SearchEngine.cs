@@ -1215,8 +1215,8 @@ namespace MelroNix.Searching
 				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_OfficeWord#84", ex.Message);
 			}
 
-			// Output is lowercased, like the other format readers except PDF.
-			return sb.ToString().ToLower();
+			// Output keeps its letter case, like every format reader: isSearched applies the case setting.
+			return sb.ToString();
 		}
 
 		/// <summary> reads text of the .xls document by MS Excel </summary>
@@ -1273,7 +1273,7 @@ namespace MelroNix.Searching
 				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_OfficeExcel#84", ex.Message);
 			}
 
-			return sb.ToString().ToLower();
+			return sb.ToString();
 		}
 
 		/// <summary>
@@ -1347,7 +1347,7 @@ namespace MelroNix.Searching
 				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_OfficeOpenedXml#236", "ex={0}", ex.Message);
 			}
 
-			return sb.ToString().ToLower();
+			return sb.ToString();
 		}
 
 		/// <summary> reads shared strings of the .xlsx document </summary>
@@ -1379,7 +1379,7 @@ namespace MelroNix.Searching
 				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_ExcelOpenedXml#312", "ex={0}", ex.Message);
 			}
 
-			return sb.ToString().ToLower();
+			return sb.ToString();
 		}
 
 		/// <summary> reads slides of the .pptx/.ppsx document </summary>
@@ -1417,7 +1417,7 @@ namespace MelroNix.Searching
 				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_ExcelOpenedXml#312", "ex={0}", ex.Message);
 			}
 
-			return sb.ToString().ToLower();
+			return sb.ToString();
 		}
 
 		/// <summary> reads text of the .ppt/.pps document by MS PowerPoint </summary>
@@ -1482,7 +1482,7 @@ namespace MelroNix.Searching
 				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_PptPpsOpenedXml#485", ex.Message);
 			}
 
-			return sb.ToString().ToLower();
+			return sb.ToString();
 		}
 
 		/// <summary> reads text of the .odt/.ods document </summary>
@@ -1522,7 +1522,7 @@ namespace MelroNix.Searching
 				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_OdtOds#576", "ex={0}", ex.Message);
 			}
 
-			return sb.ToString().ToLower();
+			return sb.ToString();
 		}
 
 		/// <summary> loads PDF library from the installation folder </summary>
@@ -1580,7 +1580,7 @@ namespace MelroNix.Searching
 				RenroLor.Log.WriteLog(RenroLor.Log.LogLevel.Error, "getContent_Pdf#68", "ex={0}", ex.Message);
 			}
 
-			// Unlike the other readers, the PDF text is not lowercased.
+			// Like the other readers, the PDF text keeps its letter case.
 			return sb.ToString();
 		}
 
