@@ -320,15 +320,26 @@ namespace MelroNix.Tests
         [Fact]
         public void PauseAndCancelStopEveryFolderAndContinueResumesWhereItStopped()
         {
-            Action mailbox = () => Find<ComboBox>("cbSearchFolder").SelectedIndex = 2;
+            Action mailbox = () =>
+            {
+                Find<ComboBox>("cbSearchFolder").SelectedIndex = 2;
+                Find<CheckBox>("chbShowAdvSets").Checked = true; // the last mail searched is then a hit
+            };
             int all = Search("needle", mailbox).Count;
             var engine = (SearchEngine)typeof(FormSearch).GetField("se", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
             EventHandler pause = (s, e) => Find<Button>("bSearch").PerformClick();
             engine.OnEmailFound += pause;
             Assert.Single(Search("needle", mailbox));
             Assert.Equal(SearchEngine.SearchStatus.Paused, engine.NowStatus);
+            // Continue, pausing again after each hit: inside a folder, at its end and at the search's end.
+            var hits = Running.Run(() =>
+            {
+                for (int n = 0; n < all && engine.NowStatus == SearchEngine.SearchStatus.Paused; n++)
+                    Find<Button>("bSearch").PerformClick();
+                return Hits();
+            });
             engine.OnEmailFound -= pause;
-            var hits = Running.Run(() => { Find<Button>("bSearch").PerformClick(); return Hits(); });
+            Assert.Equal(SearchEngine.SearchStatus.None, engine.NowStatus);
             Assert.Equal(all, hits.Count);
             Assert.Equal(all, hits.Select(h => h.EmailEntryId).Distinct().Count());
 

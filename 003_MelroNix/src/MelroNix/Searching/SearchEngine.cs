@@ -971,8 +971,9 @@ namespace MelroNix.Searching
 				writeDebug("=== Time per attachnemt: {0:0.00} ms", attachments_total_time.TotalMilliseconds / attachments_count);
 			writeDebug("".PadRight(40, '='));
 			
-			// check aborting process
-			if (this.NowStatus != SearchStatus.Paused)
+			// check aborting process; a pause asked for while the last mail was searched finds the
+			// search already done (is_searching still set), so it ends as well
+			if (this.NowStatus != SearchStatus.Paused || is_searching)
 			{
 				this.NowStatus =  SearchStatus.None;
 				updateProgresTexts("", "");
