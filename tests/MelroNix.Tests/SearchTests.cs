@@ -420,6 +420,14 @@ namespace MelroNix.Tests
         }
 
         [Fact]
+        public void ClosingTheWindowStopsItsTokenCheck()
+        {
+            var timer = (Timer)typeof(FormSearch).GetField("timerCheckToken", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            Running.Run(() => form.Close());
+            Assert.False(timer.Enabled);
+        }
+
+        [Fact]
         public void PulledTokenClosesTheWindow()
         {
             Running.NoToken();

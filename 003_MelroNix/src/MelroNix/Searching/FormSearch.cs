@@ -155,6 +155,9 @@ namespace MelroNix.Searching
         private void FormSearch_FormClosing(System.Object sender, System.Windows.Forms.FormClosingEventArgs e)
         {
             this.is_closing = true;
+            // A window closed by the user stops its token timer here; the timer's own close has
+            // done so already.
+            if (timerCheckToken != null) this.preCloseFormSearch();
             WellemexAddIn.OnTokenPropertyChanged -= WellemexAddIn_OnTokenPropertyChanged;
         }
         private void WellemexAddIn_OnTokenPropertyChanged(object sender, EventArgs e)
