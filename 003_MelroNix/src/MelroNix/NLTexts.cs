@@ -146,8 +146,9 @@ namespace MelroNix
             int len = 0;   // pocet co mam odstrania
             if (x != -1)
             {
-                len = obsah.IndexOf(endWord, x, c);
-                // len holds an end index, not a length, as the Remove call below shows.
+                // The search for endWord starts after beginWord, so identical markers don't pair
+                // with themselves. len holds an end index, not a length, as the Remove call shows.
+                len = obsah.IndexOf(endWord, x + beginWord.Length, c);
                 if (len != -1) len = len + endWord.Length;
                 else len = obsah.Length;
                 obsah = obsah.Remove(x, len - x);
@@ -272,6 +273,9 @@ namespace MelroNix
             // LastIndexOf searches backwards from myPoz.
             int x = obsah.LastIndexOf(beginWord, myPoz, c);  // naidene BW ktore je zaciatok viac ci to moje slovo aj konci na koniec   
             if (x == -1) return false;
+            // A begin marker already closed before my text doesn't count.
+            int z = obsah.IndexOf(endWord, x + beginWord.Length, c);
+            if (z != -1 && z < myPoz) return false;
             int y = obsah.IndexOf(endWord, myPoz + myLength, c); // naidene EW v poradi ktore je koniec ale aj skonci za mojim slovom         
             if (y == -1) return false;
             return (x < myPoz && y >= myPoz + myLength - 1);
