@@ -19,8 +19,7 @@ namespace MelroNix
          /// </summary>
          public int PercentComputeSizeRepair = -20;
         /// <summary>
-        /// Pixel width for columns whose definition gives no usable width, and for width entries
-        /// below zero in UpdateWidthAuto.
+        /// Pixel width for columns whose definition gives no usable width.
         /// </summary>
         public int DEFAULT_COL_WIDTH = 100;
 
@@ -44,7 +43,7 @@ namespace MelroNix
         private ListView lv;
         /// <summary>
         /// One entry per list view column, with index 0 for the zero-width placeholder column. A
-        /// positive value is a percentage of the list view width.
+        /// positive value is a percentage of the list view width, a negative one a pixel width.
         /// </summary>
         private List<int> col_sizes_perc = new List<int>();
         /// <summary>
@@ -124,7 +123,7 @@ namespace MelroNix
             {
                 if (i >= col_sizes_perc.Count) break;
                 x = col_sizes_perc[i];
-                if (x < 0) x = DEFAULT_COL_WIDTH; // autosirka
+                if (x < 0) x = -x; // sirka v pixeloch
                 else x = (int)((float)(lv.Width + PercentComputeSizeRepair) * x / 100f);
                 lv.Columns[i].Width = x;
             }
@@ -262,6 +261,8 @@ namespace MelroNix
                     }
                 }
                 lv.Columns.Add(name, width); // width plus odsadenie pre fokus
+                // A pixel column is kept as its negative width, so UpdateWidthAuto gives it back.
+                if (width_perc == 0 && width > 0) width_perc = -width;
                 this.col_sizes_perc.Add(width_perc);
             }
             // Snapshot used by ResetColumnsWidths.
@@ -344,7 +345,8 @@ namespace MelroNix
         private bool applyColumnStyle(int index, ListViewItem lvi)
         {
             if (lvi == null) return false;
-            ListViewItem.ListViewSubItem sub = lvi.SubItems[index + 1];
+            // The styles are kept by list view column, like the sub items: value index + 1.
+            ListViewItem.ListViewSubItem sub = lvi.SubItems[++index];
             if (sub == null) return false;
 
             if (apply_cols_bolds != null && index >= 0 && index < apply_cols_bolds.Length)
