@@ -312,6 +312,34 @@ namespace MelroNix.Tests
             }
         }
 
+        /// <summary>An error and an information shown from a task, through a task caller made on
+        /// Outlook's thread, are shown on that thread.</summary>
+        [Fact]
+        public void AMessageFromATaskIsShownOnOutlooksThread()
+        {
+            var onOutlooksThread = new System.Collections.Generic.List<bool>();
+            Running.User.Act = form =>
+            {
+                onOutlooksThread.Add(!form.InvokeRequired);
+                if (!form.InvokeRequired) return false;
+                form.BeginInvoke(new Action(form.Close));
+                return true;
+            };
+            try
+            {
+                TaskCaller tcaller = Running.Run(() => new TaskCaller());
+                System.Threading.Tasks.Task.Run(() => MelroNix.Gui.LibGui.ShowErrorNoWnd("failed", null, tcaller)).Wait(10000);
+                Assert.True(Running.Until(() => onOutlooksThread.Count == 1));
+                System.Threading.Tasks.Task.Run(() => MelroNix.Gui.LibGui.ShowInfoNoWnd("done", tcaller)).Wait(10000);
+                Assert.True(Running.Until(() => onOutlooksThread.Count == 2));
+            }
+            finally
+            {
+                Running.User.Act = null;
+            }
+            Assert.Equal(new[] { true, true }, onOutlooksThread);
+        }
+
         [Fact]
         public void PinPromptLogsTheUserIn()
         {

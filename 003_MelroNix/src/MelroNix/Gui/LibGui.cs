@@ -73,7 +73,13 @@ namespace MelroNix.Gui {
                 // Setup " gives "Wellemex Setup".
                 cap = string.Format("{0} {1}", cap, add_caption.Trim());
             }
-            FormMessageBox.ShowMe(wndHandler, cap, message, true);
+            if (tcaller == null) {
+                FormMessageBox.ShowMe(wndHandler, cap, message, true);
+            } else {
+                // Shown through the task caller, on the thread that made it (the UI thread), not
+                // on the calling task's thread.
+                tcaller.Call(() => FormMessageBox.ShowMe(wndHandler, cap, message, true));
+            }
         }
 
         /// <summary>
@@ -93,7 +99,11 @@ namespace MelroNix.Gui {
         /// <param name="message"></param>
         /// <param name="wndHandler"></param>
         public static void ShowInfo(string message, IWin32Window wndHandler = null, TaskCaller tcaller = null) {
-            FormMessageBox.ShowMe(wndHandler, "Wellemex", message, false);
+            if (tcaller == null) {
+                FormMessageBox.ShowMe(wndHandler, "Wellemex", message, false);
+            } else {
+                tcaller.Call(() => FormMessageBox.ShowMe(wndHandler, "Wellemex", message, false));
+            }
         }
 
         public static void ShowInfoNoWnd(string message, TaskCaller tcaller = null) {
