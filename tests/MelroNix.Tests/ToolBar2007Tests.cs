@@ -19,13 +19,15 @@ namespace MelroNix.Tests
         [Fact]
         public void TheToolbarIsBuiltWithItsButtonsAndFollowsTheSelectedMail()
         {
-            string output = Run2007("tb1", "toolbar", "select", "Inbox/secured.eml", "toolbar");
+            string output = Run2007("tb1", "toolbar", "select", "Inbox/secured.eml", "toolbar", "select", "Inbox/secured.eml", "toolbar");
             Assert.Contains("  Wellemex: position=", output);
             Assert.Contains("visible=True", output);
             Assert.Contains("  1: caption=\"...\"", output);
             Assert.Contains("  1: caption=\"email_is_locked\"", output);
             Assert.Contains("  4: caption=\"Customer support\"", output);
             Assert.Contains("  5: caption=", output);
+            // Selected again (the selection is emptied first): the buttons follow the mail again.
+            Assert.Contains("  1: caption=\"email_is_locked\"", output.Substring(output.LastIndexOf("> toolbar")));
         }
 
         /// <summary>With the licence refused, Invite and Search are disabled as on the ribbon.</summary>

@@ -286,7 +286,7 @@ namespace MelroNix
 		{
 			openedMailItem = opened;
 			// The same entry id as last time skips the refresh. A null item always refreshes and
-			// leaves last_opened_entryid unchanged.
+			// clears last_opened_entryid, so the next mail refreshes even when it is the same one.
 			if (opened != null)
 			{
 				if (opened.GetID == last_opened_entryid)
@@ -297,6 +297,10 @@ namespace MelroNix
 				{
 					last_opened_entryid = opened.GetID;
 				}
+			}
+			else
+			{
+				last_opened_entryid = null;
 			}
 
 			try
