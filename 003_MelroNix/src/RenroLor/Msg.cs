@@ -64,9 +64,8 @@ namespace RenroLor
             {
                 XmlSerializer serializer = new XmlSerializer(GetType());
                 serializer.Serialize(stream, this);
-                // GetBuffer returns the whole internal buffer, which can be longer than the
-                // written XML, with trailing zero bytes.
-                bytes = stream.GetBuffer();
+                // ToArray copies only the written XML, not the rest of the internal buffer.
+                bytes = stream.ToArray();
             }
 
             if (use_base64_encoding)

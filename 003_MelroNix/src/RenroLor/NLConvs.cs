@@ -92,9 +92,10 @@ namespace RenroLor
         private static bool detected_FP = false;
         private static string symbolFP = ",";
         /// <summary>
-        /// Finds the current culture's decimal symbol by trial parses, "." first, then ",". The
-        /// result is cached only when one of them parses. If neither does, the test is repeated on
-        /// the next call.
+        /// Finds the current culture's decimal symbol by trial parses, "." first, then ",", with no
+        /// thousands separator allowed (so a culture that groups with "." does not read it as the
+        /// decimal symbol). The result is cached only when one of them parses. If neither does,
+        /// the test is repeated on the next call.
         /// </summary>
         private static void autoDetectFP()
         {
@@ -102,13 +103,13 @@ namespace RenroLor
 
             string cislo = "123.456";
             float t = 0f;
-            if (float.TryParse(cislo, out t))
+            if (float.TryParse(cislo, NumberStyles.Float, null, out t))
             {
                 symbolFP = ".";
             }
             else
             {
-                if (float.TryParse("123,456", out t))
+                if (float.TryParse("123,456", NumberStyles.Float, null, out t))
                 {
                     symbolFP = ",";
                 }
@@ -512,26 +513,22 @@ namespace RenroLor
             {
                 tmp = def;//nepodarilo se, takze nastavuji defaultni hodnotu
 
-                // The fallback format runs only until it first succeeds. After that
-                // date_recognized stays set for the whole process, and later failures go straight
-                // to def.
-                if (date_recognized == false)
+                // The fallback format is tried on every failure; date_recognized only records
+                // that it has succeeded once.
+                //ale mam jeste ladsi zachranu, ktera muze pomoci
+                System.Globalization.CultureInfo culture = new CultureInfo(CultureInfo.CurrentCulture.LCID);
+
+                culture.DateTimeFormat.ShortDatePattern = dateTimeParseFormat;
+
+                if (DateTime.TryParse(datum.ToString(), culture, System.Globalization.DateTimeStyles.None, out tmp))
                 {
-                    //ale mam jeste ladsi zachranu, ktera muze pomoci
-                    System.Globalization.CultureInfo culture = new CultureInfo(CultureInfo.CurrentCulture.LCID);
-
-                    culture.DateTimeFormat.ShortDatePattern = dateTimeParseFormat;
-
-                    if (DateTime.TryParse(datum.ToString(), culture, System.Globalization.DateTimeStyles.None, out tmp))
-                    {
-                        // Remembers the culture that succeeded so callers can reuse it.
-                        DateTimeRecognized = culture;
-                        date_recognized = true;
-                    }
-                    else
-                    {
-                        tmp = def;//definitivni rozhodnuti
-                    }
+                    // Remembers the culture that succeeded so callers can reuse it.
+                    DateTimeRecognized = culture;
+                    date_recognized = true;
+                }
+                else
+                {
+                    tmp = def;//definitivni rozhodnuti
                 }
             }
             return tmp;
