@@ -183,7 +183,8 @@ namespace MelroNix.Tests
         }
 
         /// <summary>The stand-in's FileDecrypt gives no signature message; the button shows the
-        /// original mail's message once the engine has given one.</summary>
+        /// original mail's message once the engine has given one, and none once the original is
+        /// no longer followed (as after its window closed).</summary>
         [Fact]
         public void SignatureButtonShowsTheOriginalsSignatureMessage()
         {
@@ -194,6 +195,8 @@ namespace MelroNix.Tests
             opened.VerifySignatureMsg = "OK Bob";
             Assert.Equal(true, Running.Run(() => Running.Host.Get("SignButton", Running.Inspector, "getVisible", null)));
             Assert.Equal("Digitally signed", Running.Run(() => Running.Host.Get("SignButton", Running.Inspector, "getLabel", null)));
+            Running.Run(() => { while (OpenedMailItems.GetInstance().RemoveOpenedMail(mail)) { } });
+            Assert.Equal(false, Running.Run(() => Running.Host.Get("SignButton", Running.Inspector, "getVisible", null)));
         }
 
         [Fact]

@@ -121,16 +121,18 @@ namespace MelroNix
 
 		/// <summary>
 		/// Visible only for an opened secured item with a non-empty message. When no original entry
-		/// id is found, the message kept from an earlier call decides.
+		/// id is found, or the original is no longer followed, the message is empty.
 		/// </summary>
 		public bool SignButton_getVisible(IRibbonControl control)
 		{
 			OpenedMailItem item = OpenedMailItem.CreateFrom(control, false);
 			if (item.IsOpenedSecured) {
 				string itemOriginalEntryId = OpenedMailItems.GetInstance().GetOrigEntryID(item.GetID);
+				verifySignatureMsg = "";
 				if (!string.IsNullOrEmpty(itemOriginalEntryId)) {
 					OpenedMailItem openedItem = OpenedMailItems.GetInstance().GetOpenedMail(itemOriginalEntryId);
-					verifySignatureMsg = openedItem.VerifySignatureMsg;
+					if (openedItem != null)
+						verifySignatureMsg = openedItem.VerifySignatureMsg;
 				}	
 				return !string.IsNullOrEmpty(verifySignatureMsg);
 			}
