@@ -3,6 +3,7 @@ namespace MelroNix
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using System.Runtime.CompilerServices;
     using System.Threading.Tasks;
 
     using RenroLor;
@@ -517,9 +518,9 @@ namespace MelroNix
         private void Mail_BeforeDelete(object Item, ref Boolean Cancel)
         {
             OpenedMailItem openedItem = OpenedMailItems.GetInstance().GetOpenedMail(Item as Microsoft.Office.Interop.Outlook.MailItem);
-            // openedItem is not checked for null; GetOpenedMail creates an entry when none exists,
-            // but can return null for an item that is not ready.
-            if (openedItem.IsOpenedSecured)
+            // GetOpenedMail creates an entry when none exists, but gives null for an item that is
+            // not a mail or not ready; such an item is deleted as it is.
+            if (openedItem != null && openedItem.IsOpenedSecured)
             {
                 // The Deleted flags on both items keep the reentrant BeforeDelete, raised by
                 // origMail.Mail.Delete(), from deleting again.
@@ -567,7 +568,8 @@ namespace MelroNix
                 if (name.ToLower().Equals("sendusingaccount"))
                 {
                     this.mail_from = null;
-                    cachedCertStatus.Clear();
+                    lock (cachedCertStatus)
+                        cachedCertStatus.Clear();
                     this.TaskRepaintRibbon(makeAlways: false);
                 }
                 else
@@ -689,8 +691,11 @@ namespace MelroNix
                 return String.Format("[{0}] Updated={1}", this.Recipients, this.LastUpdate);
             }
         }
+        // Background certificate checks write it while the UI thread reads and clears it: each
+        // use holds its lock.
         private class checkedCertStatusList : List<checkedCertStatus>
         {
+            [MethodImpl(MethodImplOptions.Synchronized)]
             internal bool UpdateInList(ListString recips, OpenedMailItem opened)
             {
                 if (opened == null)
@@ -716,6 +721,7 @@ namespace MelroNix
                     this.Add(creC);
                 return true;
             }
+            [MethodImpl(MethodImplOptions.Synchronized)]
             internal bool UpdateOpenedMailData(ListString recips, OpenedMailItem opened)
             {
                 if (opened == null)
