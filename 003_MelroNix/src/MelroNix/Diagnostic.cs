@@ -109,16 +109,21 @@ namespace MelroNix
                 // byte-array overload at run time.
                 System.IO.File.WriteAllBytes(Fn, (dynamic)arr);
           
-                certs = myRenroLor.GetInstance().GetCertInfo(Fn);
-                // A multiline TextBox breaks lines only on CRLF, so bare "\n" is widened first.
-                // Each "|" then becomes a tab so the fields line up in columns.
-                certs = certs.Replace("\n", Environment.NewLine);
-                certs = certs.Replace("|", "\t");
+                try
+                {
+                    certs = myRenroLor.GetInstance().GetCertInfo(Fn);
+                    // A multiline TextBox breaks lines only on CRLF, so bare "\n" is widened first.
+                    // Each "|" then becomes a tab so the fields line up in columns.
+                    certs = certs.Replace("\n", Environment.NewLine);
+                    certs = certs.Replace("|", "\t");
 
-                textBoxCerts.Text = certs;
-                // The file is removed only after GetCertInfo returns. If that call throws, the
-                // file stays in the temp folder.
-                System.IO.File.Delete(Fn);
+                    textBoxCerts.Text = certs;
+                }
+                finally
+                {
+                    // The file is removed even when GetCertInfo throws.
+                    System.IO.File.Delete(Fn);
+                }
             }
             Log.WriteLog(Log.LogLevel.Error, "initialize#74", diagnost_text, new object[0]);
 

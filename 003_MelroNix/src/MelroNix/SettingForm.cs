@@ -164,6 +164,7 @@ namespace MelroNix {
 
                 newFontSize--;
                 // The new font keeps the family but drops the style and unit of the original.
+                if (newFont != null) newFont.Dispose();
                 newFont = new Font(font.FontFamily, newFontSize);
 
                 widthText = (int)g.MeasureString(label.Text, newFont).Width;
@@ -173,6 +174,7 @@ namespace MelroNix {
             if (fontSize != newFontSize) {
                 label.Font = newFont;
             }
+            g.Dispose();
         }
 
 

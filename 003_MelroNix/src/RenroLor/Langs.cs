@@ -33,7 +33,7 @@ namespace RenroLor
             }
 
             string str = string.Empty;
-            int i = cached_key.IndexOf(key);
+            int i = cached_key.IndexOf(context + "|" + key);
             if (i >= 0 && i < cached_text.Count)
             {
                 str = cached_text[i];
@@ -43,10 +43,9 @@ namespace RenroLor
             // up duplicate entries.
             if (string.IsNullOrEmpty(str))
             {
-                // The cache is keyed by key alone, not by context, so the same key in two contexts
-                // returns whichever was loaded first.
+                // The cache is keyed by context and key, so each context gets its own text.
                 str = myRenroLor.GetInstance().GetResourceText(context, key);
-                cached_key.Add(key);
+                cached_key.Add(context + "|" + key);
                 cached_text.Add(str);
             }
 

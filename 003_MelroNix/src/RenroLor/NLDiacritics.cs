@@ -45,13 +45,15 @@ namespace RenroLor
                 }
                 // Sized to the highest code unit in s, so any character above it falls outside the
                 // table.
-                __sada2conv = new int[max + 1];
+                // Filled before it is published, so another thread never sees an empty table.
+                int[] conv = new int[max + 1];
 
                 for (int i = 0; i < s.Length; i++)
                 {
                     int index = s[i];
-                    __sada2conv[index] = t[i];
+                    conv[index] = t[i];
                 }
+                __sada2conv = conv;
             }
 
             int ch = 0;

@@ -7,7 +7,7 @@ namespace RenroLor
 {
     /// <summary>
     /// Exception type carrying a numeric code; every constructor writes the message to the log
-    /// through myRenroLor before the exception is thrown.
+    /// through myRenroLor before the exception is thrown, unless saveLog is false.
     /// </summary>
     public class WellemexException : Exception
     {
@@ -55,21 +55,21 @@ namespace RenroLor
         public int GetExceptionNumber { get; private set; }
         
         /// <summary>
-        /// Chains to the message constructor, which sets EXC_UNKNOWN and writes the log, then
-        /// overwrites the code. Example: code 23 logs "Exception code: 23".
+        /// Chains to the message constructor, which sets EXC_UNKNOWN and writes the log (unless
+        /// saveLog is false), then overwrites the code. Example: code 23 logs "Exception code: 23".
         /// </summary>
         public WellemexException(int exceptionNumber, Exception ex = null, bool saveLog = true)
             : this(string.Format("Exception code: {0}", exceptionNumber), ex, saveLog) { GetExceptionNumber = exceptionNumber;  }
 
         /// <summary>
-        /// The saveLog argument is not read here, so the message is logged even when false is
-        /// passed.
+        /// False for saveLog leaves the message out of the log.
         /// </summary>
         public WellemexException(string message, Exception ex = null, bool saveLog = true)
             : base(message, ex)
         {
             GetExceptionNumber = WellemexException.EXC_UNKNOWN;
-            myRenroLor.GetInstance().LogWrite(message, ex);
+            if (saveLog)
+                myRenroLor.GetInstance().LogWrite(message, ex);
         }
 
 
@@ -77,7 +77,8 @@ namespace RenroLor
             : base(message, ex)
         {
             GetExceptionNumber = exceptionNumber;
-            myRenroLor.GetInstance().LogWrite(message, ex);
+            if (saveLog)
+                myRenroLor.GetInstance().LogWrite(message, ex);
         }
 
         /// <summary>
