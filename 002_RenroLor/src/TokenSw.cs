@@ -56,6 +56,7 @@ namespace RenroLor
         public override void SetTokenPassword(string psw)
         {
             this.pin = psw;
+            this.loaded_certs_all = null;
         }
         public override string GetTokenPassword()
         {
@@ -119,6 +120,7 @@ namespace RenroLor
             if (!string.IsNullOrEmpty(restoreInfo.Serial))
             {
                 ok = DAL.GetInstance().InsertKeyToToken(restoreInfo.Serial, restoreInfo.Email, restoreInfo.Data, (int)TokenVersion.SW);
+                this.loaded_certs_all = null;
             }
 
             if (ok)
@@ -205,6 +207,9 @@ namespace RenroLor
                         break;
                     }
                 }
+                //nobody asks, or the PIN form was closed without a PIN: none will come
+                if (this.is_OnPasswordRequired_null() || !Token.FormPinIsOpened)
+                    return string.Empty;
                 Thread.Sleep(400);
             }
 

@@ -73,9 +73,27 @@ namespace RenroLor.Tests
         }
 
         [Fact]
-        public void WrongPinListsNoCertificate()
+        public void NoOrWrongPinListsNoCertificateUntilTheRightPinOrAKeyForIt()
         {
-            Assert.Empty(AliceToken("wrong-pin").GetAllPrivateCertificates());
+            // no PIN, and nobody to ask or a PIN window closed without one: nothing waits
+            Token token = AliceToken("");
+            Func<X509Certificate2List> listing = () =>
+            {
+                var list = System.Threading.Tasks.Task.Run(() => token.GetAllPrivateCertificates());
+                Assert.True(list.Wait(10000), "waits for a PIN");
+                return list.Result;
+            };
+            Assert.Empty(listing());
+            token.OnPasswordRequired += (s, e) => { };
+            Assert.Empty(listing());
+
+            token.SetTokenPassword("wrong-pin");
+            Assert.Empty(token.GetAllPrivateCertificates());
+            // the list is made anew after an import of a key that this PIN opens, and after another PIN
+            Assert.Equal(TokenError.OK, token.ImportPrivateCertificate(null, null, TestEnv.MakeBackup("frank@example.test", "wrong-pin")));
+            Assert.Equal("frank@example.test", Assert.Single(token.GetAllPrivateCertificates()).Email);
+            token.SetTokenPassword(TestEnv.Pin);
+            Assert.NotEqual("frank@example.test", Assert.Single(token.GetAllPrivateCertificates()).Email);
         }
 
         [Theory]
