@@ -45,7 +45,7 @@ namespace RenroLor
             string xmlBackupFileName = backupFolder + "\\myWellemex_" + pkcs12Store.SerialNumber + ".bac";
             CreateXmlBackup(xmlBackupFileName, pkcs12Store, emailAddress, pfxPassword);
 
-            X509Certificate2 cert = new X509Certificate2(pkcs12Store.Serialize(), Constants.PfxPwd(), X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+            X509Certificate2 cert = new X509Certificate2(pkcs12Store.Serialize(), Constants.PfxPwd(), X509KeyStorageFlags.Exportable);
             X509Certificate2Item x509CertItem = new X509Certificate2Item(cert);
             TokenError ret = Token.GetInstance(useBackgroundInit: true, loadDriver: true).ImportPrivateCertificate(x509CertItem, pfxPassword, xmlBackupFileName);
             if (ret != TokenError.OK)

@@ -226,7 +226,7 @@ namespace RenroLor
                 cert = null;
                 try
                 {
-                    X509Certificate2 x509cert = new X509Certificate2(certData, psw, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                    X509Certificate2 x509cert = new X509Certificate2(certData, psw, X509KeyStorageFlags.Exportable);
                     cert = new X509Certificate2Item(x509cert); 
                                        
                     MemoryStream ms = new MemoryStream(certData, false);
