@@ -1558,7 +1558,10 @@ namespace RenroLor
                 bool firstLogin = false;
                 if (!session.IsLoggedIn)
                 {
-                    firstLogin = (loginSafely(pin) == 0);
+                    int ret = loginSafely(pin);
+                    firstLogin = (ret == 0);
+                    if (IsBadPin(ret))
+                        pin = null; //a refused pin is not tried again
                 }
 
                 if (firstLogin)
@@ -1611,6 +1614,9 @@ namespace RenroLor
                     ret = this.pin;
                     break;
                 }
+                //nobody asks, or the PIN form was closed without a PIN: none will come
+                if (is_OnPasswordRequired_null() || !Token.FormPinIsOpened)
+                    return string.Empty;
                 System.Threading.Thread.Sleep(400);
                 continue;
             }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using System.Threading.Tasks;
 using Net.Pkcs11Interop.Common;
 using Net.Pkcs11Interop.HighLevelAPI;
 using Xunit;
@@ -81,6 +82,14 @@ namespace RenroLor.Tests
             Assert.True(Token.IsTokenConnected(ignoreWmiCheck: true));
         }
 
+        /// <summary>Logs in with the PIN set, or else the one the handler gives, on another thread: waiting fails the test.</summary>
+        private bool LoginAsking()
+        {
+            var login = Task.Run(() => token.UserPasswordRequired());
+            Assert.True(login.Wait(10000), "waits for a PIN");
+            return login.Result;
+        }
+
         [Fact]
         public void LogsInWithThePinAndRefusesAWrongOne()
         {
@@ -88,6 +97,14 @@ namespace RenroLor.Tests
             Assert.Equal(0xA0, bad);
             Assert.True(Token.IsBadPin(bad));
             Assert.False(token.IsUserLogged());
+
+            // a refused PIN is forgotten; then, with nobody to ask or a PIN window closed without a PIN, nothing waits
+            token.SetTokenPassword("9999");
+            Assert.False(LoginAsking());
+            Assert.Equal("", token.GetTokenPassword());
+            Assert.False(LoginAsking());
+            token.OnPasswordRequired += (s, e) => { };
+            Assert.False(LoginAsking());
 
             token.SetTokenPassword(Pin);
             Assert.True(token.UserPasswordRequired());
