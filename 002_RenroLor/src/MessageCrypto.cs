@@ -31,6 +31,9 @@ namespace RenroLor
             SignedCms signedCms = new SignedCms();
             signedCms.Decode(encodedSignedCms);
             signedCms.CheckSignature(certificateCollection, true);
+            //the signature is checked with the certificate that the message carries: it must be the signer's
+            if (signedCms.SignerInfos.Cast<SignerInfo>().Any(s => s.Certificate != null && s.Certificate.Thumbprint != signerCert.Thumbprint))
+                throw new CryptographicException("The message is not signed by " + signerCert.Subject);
 
             return signedCms.ContentInfo.Content;
         }

@@ -32,6 +32,7 @@ namespace RenroLor.Tests
             int at = Encoding.GetEncoding(28591).GetString(signed).IndexOf("Hello Bob");
             signed[at] ^= 1;  // the signed text altered
             Assert.ThrowsAny<CryptographicException>(() => MessageCrypto.VerifyMsg(signed, alice));
+            Assert.ThrowsAny<CryptographicException>(() => MessageCrypto.VerifyMsg(MessageCrypto.SignMsg(msg, Cert("eve@example.test", TestEnv.Pin)), alice));
 
             Assert.Equal(msg, MessageCrypto.DecryptMsg(MessageCrypto.EncryptMsg(msg, recipients), recipients));
             Assert.Equal(msg, MessageCrypto.Decrypt(MessageCrypto.Encrypt(msg, recipients), recipients));
