@@ -98,6 +98,12 @@ namespace RenroLor.Tests
             var second = new Request();
             second.CreatePkcs10Request("same@ca.test");
             Assert.NotEqual(first.GetPrivateKeyString(), second.GetPrivateKeyString());
+            // nor does the same seed make the same key
+            first = new Request { Seed = new byte[] { 1, 2, 3 } };
+            first.CreatePkcs10Request("same@ca.test");
+            second = new Request { Seed = new byte[] { 1, 2, 3 } };
+            second.CreatePkcs10Request("same@ca.test");
+            Assert.NotEqual(first.GetPrivateKeyString(), second.GetPrivateKeyString());
         }
 
         [Fact]
