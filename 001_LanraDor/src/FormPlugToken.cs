@@ -121,6 +121,7 @@ namespace LanraDor
             if (!fp.show_this_dialog && fp.IsTokenConnected) return true;
             ApplyTokenForm(fp);
             fp.ShowDialog();
+            fp.Dispose();
             // The result is the key state after the dialog closes, not how it was closed.
             return fp.IsTokenConnected;
         }
@@ -139,6 +140,7 @@ namespace LanraDor
             ApplyTokenForm(fp);
             fp.CheckStatusBeforeShow();
             fp.ShowDialog(wndHandler);
+            fp.Dispose();
             return fp.IsTokenConnected;
         }
     }

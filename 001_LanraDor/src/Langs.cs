@@ -51,7 +51,8 @@ namespace LanraDor
                 number = "%" + (i + 1).ToString();
                 if (key.Contains(number) == false)
                     break;
-                key = key.Replace("%" + (i + 1).ToString(), "{" + i.ToString() + "}");
+                // A marker followed by a digit is a longer one ("%1" in "%10"), left to its own turn.
+                key = System.Text.RegularExpressions.Regex.Replace(key, number + "(?![0-9])", "{" + i.ToString() + "}");
             }
             // String.Format throws if a marker refers to more arguments than were given.
             key = string.Format(key, arg);

@@ -10,7 +10,7 @@ namespace LanraDor
     public class MainThreadCaller : IDisposable
     {
         System.Windows.Forms.Timer tmr;
-        bool need_update;
+        volatile bool need_update;
         string call_event_id;
         /// <summary>
         /// eventove funckce pro vyvolani metody v MainThreadu
@@ -33,11 +33,12 @@ namespace LanraDor
                 return;
 
             // Only the latest id set between two ticks is delivered; earlier ones are overwritten.
-            if (CallEvent != null && string.IsNullOrEmpty(call_event_id) == false)
-                CallEvent(call_event_id);
-
-            call_event_id = null;
+            // The request is taken before the event runs, so an id set meanwhile waits for the
+            // next tick.
             need_update = false;
+            string id = System.Threading.Interlocked.Exchange(ref call_event_id, null);
+            if (CallEvent != null && string.IsNullOrEmpty(id) == false)
+                CallEvent(id);
         }
         /// <summary>
         /// pokud vlakno potrebuje zmenit nejakou hodnotu v gui, doporuci id, ktery se ma na glavnim vlaknu provest

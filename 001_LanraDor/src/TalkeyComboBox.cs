@@ -53,7 +53,8 @@ namespace LanraDor
             if (this.SelectedIndex >= 0)
             {
                 // Only the selected item's text is drawn, at a fixed 4,4 offset.
-                g.DrawString(Items[SelectedIndex].ToString(), Font, new SolidBrush(ForeColor), 4, 4);
+                using (SolidBrush brush = new SolidBrush(ForeColor))
+                    g.DrawString(Items[SelectedIndex].ToString(), Font, brush, 4, 4);
             }
         }
         #endregion
