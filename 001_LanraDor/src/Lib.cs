@@ -48,21 +48,17 @@ namespace LanraDor
         
         public static byte[] BytesToBase64(byte[] bytes)
         {
-            // The bytes are decoded as UTF-8 text before encoding, so byte sequences that are not
-            // valid UTF-8 are replaced and cannot be recovered; the result is the Base64 text as
-            // UTF-8 bytes.
-            string str = USE_ENCODING.GetString(bytes);
-            str = StringToBase64(str);
+            // The bytes themselves are encoded, so any binary data round-trips; the result is the
+            // Base64 text as UTF-8 bytes.
+            string str = Convert.ToBase64String(bytes);
             return USE_ENCODING.GetBytes(str);
         }
         
         public static byte[] BytesFromBase64(byte[] bytes_b64)
         {
-            // The decoded Base64 payload goes back through UTF-8 text, so only payloads that were
-            // valid UTF-8 come back byte for byte.
+            // The decoded Base64 payload is returned as it is, byte for byte.
             string str = USE_ENCODING.GetString(bytes_b64);
-            str = StringFromBase64(str);
-            return USE_ENCODING.GetBytes(str);
+            return Convert.FromBase64String(str);
         }
         
         public static byte[] CombineBytes(byte[] first, byte[] second)
@@ -83,9 +79,7 @@ namespace LanraDor
         {
             // Use input string to calculate MD5 hash
             MD5 md5 = MD5.Create();
-            // ASCII encoding turns every non-ASCII character into '?', so two inputs that differ
-            // only in such characters give the same hash.
-            byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(input);
+            byte[] inputBytes = USE_ENCODING.GetBytes(input);
             byte[] hash = md5.ComputeHash(inputBytes);
             
             return ByteToHexString(hash);

@@ -291,14 +291,18 @@ namespace LanraDor
 
         /// <summary>
         /// Adds or removes the install directory in the machine Path environment variable. Entries
-        /// are compared lower-cased with backslashes removed. Returns true when nothing needed
-        /// changing, and false when Path is empty or an error occurs.
+        /// are compared lower-cased without a leading or trailing backslash. Path is read unexpanded
+        /// and written back with its own value kind, so references such as %SystemRoot% stay.
+        /// Returns true when nothing needed changing, and false when Path is empty or an error occurs.
         /// </summary>
         internal static bool UpdateThunderBirdEnvVars(bool add)
         {
             try
             {
-                string path = Lib.GetString(Microsoft.Win32.Registry.GetValue(regEnvVar_Path, "Path", string.Empty), string.Empty);
+                RegistryKey envKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(getWithoutPrefix(regEnvVar_Path));
+                string path = Lib.GetString(envKey.GetValue("Path", string.Empty, RegistryValueOptions.DoNotExpandEnvironmentNames), string.Empty);
+                RegistryValueKind pathKind = envKey.GetValueKind("Path");
+                envKey.Close();
                 // An empty or unreadable Path is left alone rather than overwritten.
                 if (string.IsNullOrEmpty(path)) { return false; }
 
@@ -340,7 +344,7 @@ namespace LanraDor
                 }
                 if (!string.IsNullOrEmpty(newpath))
                 {
-                    Microsoft.Win32.Registry.SetValue(regEnvVar_Path, "Path", newpath);
+                    Microsoft.Win32.Registry.SetValue(regEnvVar_Path, "Path", newpath, pathKind);
                 }
                 return true;
             }
@@ -354,18 +358,19 @@ namespace LanraDor
 
         /// <summary>
         /// Returns the directory of the add-in Manifest value with "file:\" removed. Only "x86"
-        /// also looks in the Wow6432Node view. GetDirectoryName of an empty value returns null, and
-        /// Replace then throws.
+        /// also looks in the Wow6432Node view. Without a Manifest value the result is empty.
         /// </summary>
         public static string GetOutlookAddinPath(string bitness)
         {
             if (string.Compare(bitness, "x86", StringComparison.OrdinalIgnoreCase) == 0)
             {
                 string path = readFromFix64(regAddinPath, regAddinManifestValue, string.Empty);               
+                if (string.IsNullOrEmpty(path)) { return string.Empty; }
                 return System.IO.Path.GetDirectoryName(path).Replace("file:\\", "");
             }
             //still here? return generic / x64 addin
             string _path = (string)(Microsoft.Win32.Registry.GetValue(regAddinPath, regAddinManifestValue, string.Empty));
+            if (string.IsNullOrEmpty(_path)) { return string.Empty; }
             return System.IO.Path.GetDirectoryName(_path).Replace("file:\\", "");
         }
         /// <summary>

@@ -43,12 +43,12 @@ namespace LanraDor
         #region Statics
         public static void NewTaskAndWait(Func<Task> func)
         {
-            newTaskAndWait(Task.Factory.StartNew(func));
+            newTaskAndWait(Task.Factory.StartNew(func).Unwrap());
         }
 
         public static void NewTaskAndWait<T>(Func<Task<T>> func)
         {
-            newTaskAndWait(Task.Factory.StartNew(func));
+            newTaskAndWait(Task.Factory.StartNew(func).Unwrap());
         }
 
         public static void NewTaskAndWait<T>(Func<T> func)
@@ -95,22 +95,22 @@ namespace LanraDor
         /// </summary>
         public void CallDelay(Func<Task> func, int sleepMs)
         {
-            Task.Factory.StartNew(() => { Thread.Sleep(sleepMs); Call(func); });
+            Task.Run(() => { Thread.Sleep(sleepMs); Call(func); });
         }
 
         public void CallDelay<T>(Func<Task<T>> func, int sleepMs)
         {
-            Task.Factory.StartNew(() => { Thread.Sleep(sleepMs); Call(func); });
+            Task.Run(() => { Thread.Sleep(sleepMs); Call(func); });
         }
 
         public void CallDelay(Action func, int sleepMs)
         {
-            Task.Factory.StartNew(() => { Thread.Sleep(sleepMs); Call(func); });
+            Task.Run(() => { Thread.Sleep(sleepMs); Call(func); });
         }
 
         public void CallDelay<T>(Func<T> func, int sleepMs)
         {
-            Task.Factory.StartNew(() => { Thread.Sleep(sleepMs); Call(func); });
+            Task.Run(() => { Thread.Sleep(sleepMs); Call(func); });
         }
         #endregion
 

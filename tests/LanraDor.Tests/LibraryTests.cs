@@ -1,6 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
 
@@ -35,10 +39,61 @@ namespace LanraDor.Tests
         {
             TalkeyRegistry.SetLanguage("cs-CZ");
             Assert.Equal("cs-CZ", TalkeyRegistry.GetLanguage());
-            TalkeyRegistry.RegisterThunderbirdPlugin();
-            Assert.True(TalkeyRegistry.IsRegisteredThunderbirdPlugin());
-            TalkeyRegistry.UnregisterThunderbirdPlugin();
-            Assert.False(TalkeyRegistry.IsRegisteredThunderbirdPlugin());
+            // Path keeps its variable references and its kind.
+            using (RegistryKey env = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment"))
+            {
+                env.SetValue("Path", @"%HOME%\bin", RegistryValueKind.ExpandString);
+                TalkeyRegistry.RegisterThunderbirdPlugin();
+                Assert.True(TalkeyRegistry.IsRegisteredThunderbirdPlugin());
+                Assert.Equal(@"%HOME%\bin;" + TalkeyRegistry.GetInstallPath(), env.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+                Assert.Equal(RegistryValueKind.ExpandString, env.GetValueKind("Path"));
+                TalkeyRegistry.UnregisterThunderbirdPlugin();
+                Assert.False(TalkeyRegistry.IsRegisteredThunderbirdPlugin());
+                Assert.Equal(@"%HOME%\bin;", env.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+            }
+            // The Outlook add-in is not registered here.
+            Assert.Equal("", TalkeyRegistry.GetOutlookAddinPath("x64"));
+            Assert.Equal("", TalkeyRegistry.GetOutlookAddinPath("x86"));
+        }
+
+        [Fact]
+        public void BinaryBase64RoundTripsAndHashesReadEveryCharacter()
+        {
+            byte[] binary = { 0xFF, 0x00, 0x80, 0xC3 };
+            Assert.Equal("/wCAww==", Encoding.ASCII.GetString(Lib.BytesToBase64(binary)));
+            Assert.Equal(binary, Lib.BytesFromBase64(Lib.BytesToBase64(binary)));
+            Assert.Equal("900150983CD24FB0D6963F7D28E17F72", Lib.CreateMD5Hash("abc"));
+            Assert.NotEqual(Lib.CreateMD5Hash("č"), Lib.CreateMD5Hash("ř"));
+        }
+
+        [Fact]
+        public void TaskCallerWaitsForAsyncWorkAndDelaysOffTheUiThread()
+        {
+            bool done = false;
+            TaskCaller.NewTaskAndWait(async () => { await Task.Delay(300); done = true; });
+            Assert.True(done);
+            int result = 0;
+            TaskCaller.NewTaskAndWait<int>(async () => { await Task.Delay(300); return result = 7; });
+            Assert.Equal(7, result);
+
+            // A delayed call asked for by work that runs on the UI thread does not hold that thread.
+            long waited = -1;
+            var ui = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                var caller = new TaskCaller();
+                caller.Call(() =>
+                {
+                    caller.CallDelay(() => { }, 2000);
+                    Stopwatch clock = Stopwatch.StartNew();
+                    caller.Call(() => { waited = clock.ElapsedMilliseconds; Application.ExitThread(); });
+                });
+                Application.Run();
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Assert.True(ui.Join(10000));
+            Assert.InRange(waited, 0, 1000);
         }
 
         [Fact]
