@@ -49,15 +49,13 @@ namespace RenroLor
    
         public static byte[] BytesToBase64(byte[] bytes)
         {
-            var s = USE_ENCODING.GetString(bytes);
-            s = StringToBase64(s);
+            var s = Convert.ToBase64String(bytes);
             return USE_ENCODING.GetBytes(s);
         }
         public static byte[] BytesFromBase64(byte[] bytes_b64)
         {
             var s = USE_ENCODING.GetString(bytes_b64);
-            s = StringFromBase64(s);
-            return USE_ENCODING.GetBytes(s);
+            return Convert.FromBase64String(s);
         }
 
         #endregion

@@ -252,14 +252,18 @@ namespace RenroLor
 
         /// <summary>
         /// Adds the install folder to, or removes it from, the system PATH in HKLM. Comparison is
-        /// case-insensitive and ignores backslashes. Returns false if PATH is empty or unreadable,
-        /// or if any error occurs, for example missing write rights.
+        /// case-insensitive and ignores a leading or trailing backslash. PATH is read unexpanded and
+        /// written back with its own value kind, so references such as %SystemRoot% stay. Returns
+        /// false if PATH is empty or unreadable, or if any error occurs, for example missing write rights.
         /// </summary>
         internal static bool UpdateThunderBirdEnvVars(bool add)
         {
             try
             {
-                string _value = Lib.GetString(Registry.GetValue(regEnvVar_Path, "Path", ""), "");
+                RegistryKey envKey = Registry.LocalMachine.OpenSubKey(getWithoutPrefix(regEnvVar_Path));
+                string _value = Lib.GetString(envKey.GetValue("Path", "", RegistryValueOptions.DoNotExpandEnvironmentNames), "");
+                RegistryValueKind pathKind = envKey.GetValueKind("Path");
+                envKey.Close();
                 if (String.IsNullOrEmpty(_value)) return false;
                 string[] values = _value.Split(';');
 
@@ -308,7 +312,7 @@ namespace RenroLor
 
                 if (!String.IsNullOrEmpty(newPath))
                 {
-                    Registry.SetValue(regEnvVar_Path, "Path", newPath);
+                    Registry.SetValue(regEnvVar_Path, "Path", newPath, pathKind);
                 }
                 
                 return true;
@@ -336,8 +340,8 @@ namespace RenroLor
                 // FOR 64 BIT 
 
                 string _path = readFromFix64(regAddinPath, regAddinManifestValue, String.Empty);
-                // Path.GetDirectoryName returns null for an empty manifest, so Replace then throws
-                // NullReferenceException when the add-in is not registered.
+                // An empty manifest means the add-in is not registered: no path.
+                if (String.IsNullOrEmpty(_path)) return String.Empty;
                 return Path.GetDirectoryName(_path).Replace("file:\\", "");
             }
             else
@@ -345,6 +349,7 @@ namespace RenroLor
                 // FOR 32 BIT
 
                 path = (string)Registry.GetValue(regAddinPath, regAddinManifestValue, String.Empty);
+                if (String.IsNullOrEmpty(path)) return String.Empty;
                 return Path.GetDirectoryName(path).Replace("file:\\", "");
             }
         }

@@ -39,14 +39,13 @@ namespace RenroLor
 
         public static void NewTaskAndWait(Func<Task> func)
         {
-            // The outer task completes as soon as func returns its Task, so Wait does not wait for
-            // that inner task to finish.
-            newTaskAndWait(Task.Factory.StartNew<Task>(func));
+            // Unwrap follows the Task that func returns, so Wait also waits for that inner task.
+            newTaskAndWait(Task.Factory.StartNew<Task>(func).Unwrap());
         }
 
         public static void NewTaskAndWait<T>(Func<Task<T>> func)
         {
-            newTaskAndWait(Task.Factory.StartNew<Task<T>>(func));
+            newTaskAndWait(Task.Factory.StartNew<Task<T>>(func).Unwrap());
         }
 
         public static void NewTaskAndWait<T>(Func<T> func)
@@ -82,7 +81,7 @@ namespace RenroLor
 
         public void CallDelay(Func<Task> func, int sleepMs)
         {
-            Task.Factory.StartNew(() =>
+            Task.Run(() =>
                 {
                     // The delay occupies a thread-pool thread before func is queued on the
                     // captured scheduler.
@@ -94,7 +93,7 @@ namespace RenroLor
 
         public void CallDelay<T>(Func<Task<T>> func, int sleepMs)
         {
-            Task.Factory.StartNew(() =>
+            Task.Run(() =>
             {
                 Thread.Sleep(sleepMs);
                 Call(func);
@@ -104,7 +103,7 @@ namespace RenroLor
 
         public void CallDelay(Action func, int sleepMs)
         {
-            Task.Factory.StartNew(() =>
+            Task.Run(() =>
                 {
                     Thread.Sleep(sleepMs);
                     Call(func);
@@ -114,7 +113,7 @@ namespace RenroLor
 
         public void CallDelay<T>(Func<T> func, int sleepMs)
         {
-            Task.Factory.StartNew(() =>
+            Task.Run(() =>
                 {
                     Thread.Sleep(sleepMs);
                     Call(func);

@@ -72,6 +72,39 @@ namespace RenroLor.Tests
             Assert.True(TalkeyRegistry.InstallerKeyStore_Add("k1", "k2"));
             Assert.False(TalkeyRegistry.InstallerKeyStore_Add("K1"));
             Assert.Equal(new[] { "k1", "k2" }, TalkeyRegistry.InstallerKeyStore_Get());
+
+            // The Thunderbird plugin's PATH entry: PATH keeps its variable references and its kind.
+            using (RegistryKey env = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment"))
+            {
+                env.SetValue("Path", @"%HOME%\bin", RegistryValueKind.ExpandString);
+                TalkeyRegistry.RegisterThunderbirdPlugin();
+                Assert.Equal(@"%HOME%\bin;/opt/mytalkey", env.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+                Assert.Equal(RegistryValueKind.ExpandString, env.GetValueKind("Path"));
+                TalkeyRegistry.UnregisterThunderbirdPlugin();
+                Assert.Equal(@"%HOME%\bin;", env.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+            }
+            // The Outlook add-in is not registered here.
+            Assert.Equal("", TalkeyRegistry.GetOutlookAddinPath("x64"));
+            Assert.Equal("", TalkeyRegistry.GetOutlookAddinPath("x86"));
+        }
+
+        [Fact]
+        public void Base64OfBinaryDataRoundTrips()
+        {
+            byte[] binary = { 0xFF, 0x00, 0x80, 0xC3 };
+            Assert.Equal("/wCAww==", Encoding.ASCII.GetString(Lib.BytesToBase64(binary)));
+            Assert.Equal(binary, Lib.BytesFromBase64(Lib.BytesToBase64(binary)));
+        }
+
+        [Fact]
+        public void NewTaskAndWaitWaitsForTheAsyncWork()
+        {
+            bool done = false;
+            TaskCaller.NewTaskAndWait(async () => { await System.Threading.Tasks.Task.Delay(300); done = true; });
+            Assert.True(done);
+            int result = 0;
+            TaskCaller.NewTaskAndWait<int>(async () => { await System.Threading.Tasks.Task.Delay(300); return result = 7; });
+            Assert.Equal(7, result);
         }
 
         [Fact]
