@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using RenroLor;
 using Xunit;
 using Outlook = Microsoft.Office.Interop.Outlook;
@@ -358,6 +359,49 @@ namespace MelroNix.Tests
                 Running.User.Pin = null;
                 Running.Token("1234");
             }
+        }
+    }
+
+    /// <summary>Helpers of the add-in's client library.</summary>
+    public class ClientLibraryTests
+    {
+        public ClientLibraryTests() { Running.Ensure(); }
+
+        [Fact]
+        public void MainThreadCallerKeepsARequestMadeWhileItsEventRunsAndTaskCallerWaitsForAsyncWork()
+        {
+            var events = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            MainThreadCaller caller = Running.Run(() => new MainThreadCaller(50));
+            caller.CallEvent = id =>
+            {
+                events.Enqueue(id);
+                // A worker asks for the next event while this one runs.
+                var worker = new System.Threading.Thread(() => caller.CallThisEvent("second"));
+                if (id == "first") { worker.Start(); worker.Join(); }
+            };
+            caller.CallThisEvent("first");
+            Assert.True(Running.Until(() => events.Count == 2));
+            Running.Run(() => caller.Dispose());
+
+            bool done = false;
+            TaskCaller.NewTaskAndWait(async () => { await System.Threading.Tasks.Task.Delay(300); done = true; });
+            Assert.True(done);
+        }
+
+        [Fact]
+        public void ThunderbirdPathKeepsItsReferencesAndNoAddinGivesNoPath()
+        {
+            using (RegistryKey env = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment"))
+            {
+                env.SetValue("Path", @"%HOME%\bin", RegistryValueKind.ExpandString);
+                WellemexRegistry.RegisterThunderbirdPlugin();
+                Assert.Equal(@"%HOME%\bin;" + WellemexRegistry.GetInstallPath(), env.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+                Assert.Equal(RegistryValueKind.ExpandString, env.GetValueKind("Path"));
+                WellemexRegistry.UnregisterThunderbirdPlugin();
+                Assert.Equal(@"%HOME%\bin;", env.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+            }
+            Assert.Equal("", WellemexRegistry.GetOutlookAddinPath("x64"));
+            Assert.Equal("", WellemexRegistry.GetOutlookAddinPath("x86"));
         }
     }
 }

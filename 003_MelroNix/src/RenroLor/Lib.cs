@@ -40,25 +40,21 @@ namespace RenroLor
         }
 
         /// <summary>
-        /// The bytes are decoded as UTF-8 text before Base64, so byte sequences that are not valid
-        /// UTF-8 do not round-trip. Use only on bytes that are UTF-8 text.
+        /// Base64 of the bytes themselves, as UTF-8 text bytes; any binary data round-trips.
         /// </summary>
         public static byte[] BytesToBase64(byte[] bytes)
         {
-            string str = Lib.USE_ENCODING.GetString(bytes);
-            str = StringToBase64(str);
+            string str = Convert.ToBase64String(bytes);
             return Lib.USE_ENCODING.GetBytes(str);
         }
 
         /// <summary>
-        /// Reverse of BytesToBase64; the result is re-encoded as UTF-8 text, with the same
-        /// text-only limit.
+        /// Reverse of BytesToBase64; the decoded bytes are returned as they are.
         /// </summary>
         public static byte[] BytesFromBase64(byte[] bytes_b64)
         {
             string str = Lib.USE_ENCODING.GetString(bytes_b64);
-            str = StringFromBase64(str);
-            return Lib.USE_ENCODING.GetBytes(str);
+            return Convert.FromBase64String(str);
         }
 
         public static byte[] CombineBytes(byte[] first, byte[] second)
@@ -73,9 +69,7 @@ namespace RenroLor
         {
             // Use input string to calculate MD5 hash
             MD5 md5 = System.Security.Cryptography.MD5.Create();
-            // ASCII encoding turns any character above 127 into '?', so strings that differ only
-            // in such characters hash the same.
-            byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(input);
+            byte[] inputBytes = Lib.USE_ENCODING.GetBytes(input);
             return ByteToHexString(md5.ComputeHash(inputBytes));
         }
 

@@ -19,7 +19,7 @@ namespace RenroLor
         /// </summary>
         Timer tmr;
 
-        bool need_update;
+        volatile bool need_update;
         string call_event_id;
 
         #endregion
@@ -46,11 +46,12 @@ namespace RenroLor
         {
             if (!need_update)
                 return;
-            // A null or empty id clears the pending request without raising the event.
-            if (CallEvent != null && !string.IsNullOrEmpty(call_event_id))
-                CallEvent(call_event_id);
-            call_event_id = null;
+            // A null or empty id clears the pending request without raising the event. The
+            // request is taken before the event runs, so an id set meanwhile waits for the next tick.
             need_update = false;
+            string id = System.Threading.Interlocked.Exchange(ref call_event_id, null);
+            if (CallEvent != null && !string.IsNullOrEmpty(id))
+                CallEvent(id);
         }
         #endregion
         #region methods

@@ -47,12 +47,12 @@ namespace RenroLor
 
         public static void NewTaskAndWait(Func<Task> func)
         {
-            newTaskAndWait(Task.Factory.StartNew(func));
+            newTaskAndWait(Task.Factory.StartNew(func).Unwrap());
         }
 
         public static void NewTaskAndWait<T>(Func<Task<T>> func)
         {
-            newTaskAndWait(Task.Factory.StartNew(func));
+            newTaskAndWait(Task.Factory.StartNew(func).Unwrap());
         }
 
         public static void NewTaskAndWait<T>(Func<T> func)
@@ -95,7 +95,7 @@ namespace RenroLor
         /// </summary>
         public void CallDelay(Func<Task> func, int sleepMs)
         {
-            Task.Factory.StartNew(() =>
+            Task.Run(() =>
             {
                 Thread.Sleep(sleepMs);
                 this.Call(func);
@@ -104,7 +104,7 @@ namespace RenroLor
 
         public void CallDelay<T>(Func<Task<T>> func, int sleepMs)
         {
-            Task.Factory.StartNew(() =>
+            Task.Run(() =>
             {
                 Thread.Sleep(sleepMs);
                 this.Call<T>(func);
@@ -113,7 +113,7 @@ namespace RenroLor
 
         public void CallDelay(Action func, int sleepMs)
         {
-            Task.Factory.StartNew(() =>
+            Task.Run(() =>
             {
                 Thread.Sleep(sleepMs);
                 this.Call(func);
@@ -122,7 +122,7 @@ namespace RenroLor
 
         public void CallDelay<T>(Func<T> func, int sleepMs)
         {
-            Task.Factory.StartNew(() =>
+            Task.Run(() =>
             {
                 Thread.Sleep(sleepMs);
                 this.Call<T>(func);

@@ -235,14 +235,19 @@ namespace RenroLor
         }
 
         /// <summary>
-        /// Edits the machine-wide Path variable. Entries are compared in lower case with
-        /// backslashes removed, and the result is true when nothing needs doing.
+        /// Edits the machine-wide Path variable. Entries are compared in lower case without a
+        /// leading or trailing backslash, and the result is true when nothing needs doing. Path is
+        /// read unexpanded and written back with its own value kind, so references such as
+        /// %SystemRoot% stay.
         /// </summary>
         internal static bool UpdateThunderBirdEnvVars(bool add)
         {
             try
             {
-                string s = Lib.GetString(Registry.GetValue(regEnvVar_Path, "Path", ""), "");
+                RegistryKey envKey = Registry.LocalMachine.OpenSubKey(getWithoutPrefix(regEnvVar_Path));
+                string s = Lib.GetString(envKey.GetValue("Path", "", RegistryValueOptions.DoNotExpandEnvironmentNames), "");
+                RegistryValueKind pathKind = envKey.GetValueKind("Path");
+                envKey.Close();
 
                 // An empty or unreadable Path is never rewritten.
                 if (string.IsNullOrEmpty(s)) return false;
@@ -287,7 +292,7 @@ namespace RenroLor
                     s_new = s + GetInstallPath();
                 }
 
-                if (!String.IsNullOrEmpty(s_new)) Registry.SetValue(regEnvVar_Path, "Path", s_new);
+                if (!String.IsNullOrEmpty(s_new)) Registry.SetValue(regEnvVar_Path, "Path", s_new, pathKind);
 
                 return true;
             }
@@ -307,11 +312,16 @@ namespace RenroLor
             {
                 // For x86 the manifest is read with the Wow6432Node fallback. The manifest is
                 // stored as a URI, so its directory carries a "file:\" prefix that is stripped.
-                return Path.GetDirectoryName(readFromFix64(regAddinPath, regAddinManifestValue, string.Empty)).Replace("file:\\", "");
+                // Without a manifest the result is empty.
+                string manifest = readFromFix64(regAddinPath, regAddinManifestValue, string.Empty);
+                if (string.IsNullOrEmpty(manifest)) return string.Empty;
+                return Path.GetDirectoryName(manifest).Replace("file:\\", "");
             }
 
             // x64
-            return Path.GetDirectoryName((string)Registry.GetValue(regAddinPath, regAddinManifestValue, string.Empty)).Replace("file:\\", "");
+            string manifest64 = (string)Registry.GetValue(regAddinPath, regAddinManifestValue, string.Empty);
+            if (string.IsNullOrEmpty(manifest64)) return string.Empty;
+            return Path.GetDirectoryName(manifest64).Replace("file:\\", "");
         }
 
         /// <summary>
