@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
 
@@ -78,22 +77,30 @@ namespace LanraDor.Tests
 
             // A delayed call asked for by work that runs on the UI thread does not hold that thread.
             long waited = -1;
-            var ui = new Thread(() =>
+            var ui = new OneThread();
+            ui.Post(state =>
             {
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
                 var caller = new TaskCaller();
                 caller.Call(() =>
                 {
                     caller.CallDelay(() => { }, 2000);
                     Stopwatch clock = Stopwatch.StartNew();
-                    caller.Call(() => { waited = clock.ElapsedMilliseconds; Application.ExitThread(); });
+                    caller.Call(() => { waited = clock.ElapsedMilliseconds; ui.Stop(); });
                 });
-                Application.Run();
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(ui.Join(10000));
+            }, null);
+            var thread = new Thread(ui.Run);
+            thread.Start();
+            Assert.True(thread.Join(10000));
             Assert.InRange(waited, 0, 1000);
+        }
+
+        /// <summary>A UI thread's context: what is posted runs in turn on the thread in Run.</summary>
+        sealed class OneThread : SynchronizationContext
+        {
+            readonly System.Collections.Concurrent.BlockingCollection<Action> posted = new System.Collections.Concurrent.BlockingCollection<Action>();
+            public override void Post(SendOrPostCallback d, object state) { posted.Add(() => d(state)); }
+            public void Run() { SetSynchronizationContext(this); foreach (Action action in posted.GetConsumingEnumerable()) action(); }
+            public void Stop() { posted.CompleteAdding(); }
         }
 
         [Fact]
