@@ -331,7 +331,7 @@ namespace RenroLor
                 Byte[] pfx = Convert.FromBase64String(pfxEncoded);
                 try
                 {
-                    X509Certificate2 x509pfx = new X509Certificate2(pfx, backupPassword, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                    X509Certificate2 x509pfx = new X509Certificate2(pfx, backupPassword, X509KeyStorageFlags.Exportable);
 
 
                     if (VerifyCertificate(new X509Certificate2Item(x509pfx), email))

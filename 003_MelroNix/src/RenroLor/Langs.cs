@@ -73,7 +73,8 @@ namespace RenroLor
             {
                 s = "%" + (i + 1).ToString();
                 if (!key.Contains(s)) { break; }
-                key = key.Replace("%" + (i + 1).ToString(), "{" + i.ToString() + "}");
+                // A marker followed by a digit is a longer one ("%1" in "%10"), left to its own turn.
+                key = System.Text.RegularExpressions.Regex.Replace(key, s + "(?![0-9])", "{" + i.ToString() + "}");
             }
 
             key = string.Format(key, arg);
